@@ -1,0 +1,12 @@
+namespace MyDaltenia
+{
+   public enum SupportType
+    {
+        SoftwareFail,
+        Reminder,
+        FollowupInquiry,
+        RequestSla,
+        SCE,
+        WirelessRequest
+    }
+}
