@@ -1,5 +1,3 @@
-using Android.App;
-using System;
 
 namespace MyDaltenia
 {
@@ -7,7 +5,8 @@ namespace MyDaltenia
     {
         Text,
         Photo,
-        Link
+        Link,
+        Normal
     }
 
     public enum NotType

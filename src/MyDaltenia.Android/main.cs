@@ -1,44 +1,20 @@
-using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Locations;
 using Android.OS;
-using Android.Runtime;
-using Android.Support.Design.Widget;
 using Android.Support.V4.App;
 using Android.Support.V4.Content;
-using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Support.V7.App;
-using Android.Support.V7.Widget;
 using Android.Views;
-using Android.Views.Animations;
-using Android.Webkit;
 using Android.Widget;
 using SharpShowcaseView;
 using SharpShowcaseView.Targets;
-using Newtonsoft.Json.Linq;
-using Plugin.Connectivity;
 using System;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
 using System.Threading;
-using static Android.Content.ClipData;
-using Android.Net;
-using Android.Database;
-using Android.Provider;
-using Android.Text;
-using Android.Text.Format;
 using Uri = Android.Net.Uri;
-using File = System.IO.File;
-using Plugin.Connectivity.Abstractions;
-using MyDaltenia.Resources;
-using Java.IO;
 namespace MyDaltenia
 {
 	public partial class main : AppCompatActivity, ILocationListener, Android.Animation.Animator.IAnimatorListener, IOnShowcaseEventListener

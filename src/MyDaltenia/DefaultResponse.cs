@@ -497,6 +497,19 @@ namespace MyDaltenia
         public int ServiceType;
 
         public string Token = "";
+
+        public bool AskHobby;
+        public bool AskWork;
+        public string Year = "";
+        public string BankCard = "";
+        public string City = "";
+        public string Province = "";
+        public string FilaName = "";
+        public bool SendHealth;
+        public FinancialInfoRest FinacialInfo = new FinancialInfoRest();
+        public HealthInfoRest HealtInfo = new HealthInfoRest();
+        public HealthRelativeInfoRest HealthRelInfo = new HealthRelativeInfoRest();
+        public List<string> WorkInfo = new List<string>();
     }
 
     public class RegistrationResponse

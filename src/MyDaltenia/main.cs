@@ -1,39 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
-using Android.App;
 using Android.Content;
-using Android.Content.PM;
-using Android.Runtime;
-using Android.Support.V4.Util;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using Newtonsoft.Json;
-using Plugin.Connectivity;
-using CalligraphyBindings;
-using pelnonix.daltenia.pod.API;
 using System.Text.RegularExpressions;
-using Android.Support.V4.View;
-using Android.Support.V4.Widget;
-using Android.Support.Design.Widget;
-using Android.Support.V7.Widget;
-using Android.Util;
 using System.Threading;
-using Android.Graphics;
-using System.Net;
-using Android.Telephony;
 using Android.Locations;
-using Android.Provider;
-using Android.Net;
-using Android.Media;
-using Java.IO;
-using Android.Animation;
-using Android.OS;
-using ShowCaseViewNameSpace;
-using ShowcaseViewTargetNamespace;
-using SettingType = ShowcaseViewTargetNamespace.SettingType;
 using SharpShowcaseView;
 
 namespace MyDaltenia

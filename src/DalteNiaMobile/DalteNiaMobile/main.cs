@@ -1,44 +1,13 @@
-using System;
 using System.Collections.Generic;
-using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Locations;
 using Android.OS;
-using Android.Util;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
-using Com.Mxn.Soul.Flowingdrawer_core;
 using System.Threading;
-using Android.Provider;
-using Java.Net;
-using Javax.Xml.Transform.Stream;
 using Newtonsoft.Json;
 using Android.Support.V7.App;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using Java.IO;
-using Newtonsoft.Json.Linq;
-using Xamarin.Android.Net;
-using Android.Support.V4.App;
-using Android.Support.V4.View;
-using Android.Support.Design.Widget;
-using Android.Views.Animations;
-using Org.Adw.Library.Widgets.Discreteseekbar;
-using SharpShowcaseView;
-using Android.Text;
-using static Android.Content.Intent;
-using Android.Text.Method;
-using Square.OkHttp3;
-using Android.Text.Style;
-using CalligraphyBindings;
-using Android.Support.V7.Widget;
-using Android.Support.V4.Widget;
-using System.Runtime.ExceptionServices;
 
 namespace MyDaltenia
 {

@@ -1,14 +1,8 @@
 using System;
-using System.Linq;
-using System.Net.Http;
 using Newtonsoft.Json;
 using Android.Graphics;
-using Android.Support.V7.App;
-using Android.OS;
-using Android.Util;
 using Android.Widget;
 using Square.OkHttp3;
-using Android.Views;
 
 using Dns = Square.OkHttp3.Dns;
 
@@ -354,6 +348,14 @@ namespace MyDaltenia
 			public string Function;
 			public BodyType bodyType;
 			public object PostData;
+
+			public WCFRequest() { }
+			public WCFRequest(string function) { Function = function; }
+			public WCFRequest Add(string name, string value)
+			{
+				Function += (Function.Contains("?") ? "&" : "?") + name + "=" + Uri.EscapeDataString(value);
+				return this;
+			}
 		}
 
 		public static Bitmap GetBitmap(string Url, main mn)

@@ -1,14 +1,6 @@
 using System;
-using Android.App;
-using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
-using Android.Widget;
-using Android.Webkit;
-using Android.Util;
-using Android.Support.V4.App;
-using Android.Support.V7.Widget;
 using V4Fragment = Android.Support.V4.App.Fragment;
 
 namespace MyDaltenia.Resources.layout

@@ -1,21 +1,13 @@
 using System;
 using System.Threading;
-using Android.Support.V4.App;
-using Android.Support.V4.Content;
 using Android.App;
 using Android.Content;
-using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V7.App;
-using System.Net.Http;
 using Android.Graphics;
-using System.IO.Compression;
-using Java.Sql;
-using Android.Net.Wifi;
 using Android.Locations;
-using SharpShowcaseView;
 
 namespace MyDaltenia
 {

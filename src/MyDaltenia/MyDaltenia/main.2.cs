@@ -1,34 +1,12 @@
-using Android;
-using Android.App;
 using Android.Content;
-using Android.Net;
 using Android.OS;
-using Android.Runtime;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 using System;
-using Android.Graphics.Drawables;
-using Newtonsoft.Json;
-using System.Collections.Generic;
-using ir.daltenia.android.PersianCalendar;
-using Android.Text;
-using Android.Support.V4.View;
-using Android.Support.V7.Widget;
-using Android.Media;
 using Android.Locations;
-using Android.Support.V4.Content;
-using Android.Support.V4.App;
-using SharpShowcaseView.Action;
 using Android.Support.V7.App;
 using Android.Graphics;
-using System.Timers;
-using Android.Support.V7.Widget.Helper;
-using Android.Animation;
-using System.Net.Http;
-using System.Threading;
 using Plugin.Connectivity;
-using Newtonsoft.Json.Linq;
 using LiveZillaV7;
 using UK.CO.Chrisjenx.Calligraphy;
 
@@ -225,7 +203,7 @@ namespace MyDaltenia
         }
         private void Online()
         {
-            TableLayout ofline = (TableLayout)FindViewById(Resource.Id.nointernet);
+            TableLayout ofline = (TableLayout)FindViewById(Resource.Id.msg_layout);
             if (ofline != null)
             {
                 ofline.Visibility = ViewStates.Gone;
@@ -488,9 +466,9 @@ namespace MyDaltenia
         }
         private void OkClick(object sender, EventArgs e)
         {
-            if (FindViewById(Resource.Id.nointernet) != null)
+            if (FindViewById(Resource.Id.msg_layout) != null)
             {
-                FindViewById<TableLayout>(Resource.Id.nointernet).Visibility = ViewStates.Gone;
+                FindViewById<TableLayout>(Resource.Id.msg_layout).Visibility = ViewStates.Gone;
             }
         }
         private void Linkedin_Click(object sender, EventArgs e)

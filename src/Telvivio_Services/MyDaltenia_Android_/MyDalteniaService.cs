@@ -1,14 +1,10 @@
 using System;
-using Android.Runtime;
 using Android.Appwidget;
 using Android.App;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Util;
-using Android.Content.PM;
 using Android.Content;
-using TaskStackBuilder = Android.Support.V4.App.TaskStackBuilder;
 using System.Collections.Generic;
 namespace MyDaltenia
 {
@@ -21,7 +17,7 @@ namespace MyDaltenia
         public static string BuyClick = "ir.daltenia.soft.myhiweb.action.BUY_CLICK";
         public static string ProfileClick = "ir.daltenia.soft.myhiweb.action.Profile_Click";
         public static string Traffic = "ir.daltenia.soft.myhiweb.action.TRAFFIC_CLICK";
-        private static WCFRestClient rClient = new WCFRestClient("https://app.example/AppRest.svc");
+        private static WCFRestClient rClient = new WCFRestClient(System.Environment.GetEnvironmentVariable("MYDALTENIA_APP_REST") ?? "https://app.example/AppRest.svc");
         private static BroadcastRec rec = new BroadcastRec();
 
         private static ComponentName thisWidget;

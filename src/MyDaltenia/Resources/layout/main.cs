@@ -1,35 +1,14 @@
 using Android.App;
-using Android.OS;
 using Android.Support.V7.App;
-using Android.Runtime;
 using Android.Widget;
-using Android.Content;
 using System;
 using System.Threading;
-using Java.Net;
-using System.Net;
 using System.Net.NetworkInformation;
-using Java.Interop;
-using Android.Text;
 using Android.Views;
 using Android.Locations;
-using Android.Hardware;
-using Android.Hardware.Display;
-using Android.Media;
 using Android.Graphics;
-using Android.Content.Res;
-using Android.Views.Animations;
-using Java.Security;
 using Android.Graphics.Drawables;
-using System.Timers;
-using Plugin.Connectivity;
-using Square.OkHttp3;
-using SharpShowcaseView.Targets;
 using SharpShowcaseView;
-using Android.Webkit;
-using System.Runtime.Serialization.Formatters;
-using Android.Transitions;
-using System.Runtime.CompilerServices;
 
 namespace MyDaltenia
 {
