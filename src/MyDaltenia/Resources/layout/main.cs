@@ -100,6 +100,8 @@ namespace MyDaltenia
         #endregion
 
         #region APIs
+        private static string Ping1 = System.Environment.GetEnvironmentVariable("MYDALTENIA_PING1") ?? "8.8.8.8";
+        private static string Ping2 = System.Environment.GetEnvironmentVariable("MYDALTENIA_PING2") ?? "203.0.113.2";
         private bool PingIP(string IPAddress, ref long AvgRep)
         {
             bool s1 = false;
@@ -188,9 +190,9 @@ namespace MyDaltenia
 
                                  try
                                  {
-                                     this.RunOnUiThread(new Action(() => { try { TV1.Text = "پینگ 8.8.8.8"; NetCheck1.FindViewById<TextView>(Resource.Id.tv2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).BringToFront(); } catch (Exception) { } }));
+                                     this.RunOnUiThread(new Action(() => { try { TV1.Text = "پینگ " + Ping1; NetCheck1.FindViewById<TextView>(Resource.Id.tv2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).BringToFront(); } catch (Exception) { } }));
                                      long Avg1 = 0;
-                                     if (PingIP("8.8.8.8", ref Avg1))
+                                     if (PingIP(Ping1, ref Avg1))
                                      {
                                          this.RunOnUiThread(new Action(() => { try { NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.tik); TV1.Text = "انجام شد. زمان: " + Avg1 + " میلی ثانیه"; } catch (Exception) { } }));
                                      }
@@ -208,13 +210,13 @@ namespace MyDaltenia
                                      try
                                      {
                                          TextView TV2 = NetCheck1.FindViewById<TextView>(Resource.Id.tv3);
-                                         TV2.Text = "پینگ 203.0.113.2"; NetCheck1.FindViewById<TextView>(Resource.Id.tv3).Visibility = ViewStates.Visible;
+                                         TV2.Text = "پینگ " + Ping2; NetCheck1.FindViewById<TextView>(Resource.Id.tv3).Visibility = ViewStates.Visible;
                                          NetCheck1.FindViewById(Resource.Id.P3).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P3).BringToFront();
                                      }
                                      catch (Exception) { }
                                  }));
 
-                                 if (PingIP("203.0.113.2", ref Avg))
+                                 if (PingIP(Ping2, ref Avg))
                                  {
                                      this.RunOnUiThread(new Action(() =>
                                      {
