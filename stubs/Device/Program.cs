@@ -105,7 +105,7 @@ static class Device
                     break;
                 }
             case "wait": Thread.Sleep(int.Parse(arg)); break;
-            case "help": return "screen | tap ID|\"text\" | longtap ID|\"text\" | type ID text | back | pick FILE | date Y M D | grant | deny | open URI | intents | notifications | notification-tap N | notification-dismiss N | widget | widget-tap ID | network on|off | location LAT LNG | wait MS | quit";
+            case "help": return "screen | tap ID|ID:N|\"text\" | longtap ID|\"text\" | type ID text | back | pick FILE | date Y M D | grant | deny | open URI | intents | notifications | notification-tap N | notification-dismiss N | widget | widget-tap ID | network on|off | location LAT LNG | wait MS | quit";
             default: return "unknown command: " + parts[0] + " (help lists the commands)";
         }
         Settle(300);
@@ -139,9 +139,10 @@ static class Device
             return All(root).Where(Shown).LastOrDefault(v => v is TextView t && t.Text == text)
                 ?? throw new Exception("no visible view shows \"" + text + "\"");
         }
-        var id = Phone.ResourceId("Id", what);
+        var n = what.Split(':'); // ID:N is the Nth view with that id (items of a list)
+        var id = Phone.ResourceId("Id", n[0]);
         if (id == 0) throw new Exception("no id " + what);
-        return All(root).Where(v => v.Id == id).OrderBy(v => Shown(v) ? 0 : 1).FirstOrDefault()
+        return All(root).Where(v => v.Id == id).OrderBy(v => Shown(v) ? 0 : 1).Skip(n.Length > 1 ? int.Parse(n[1]) - 1 : 0).FirstOrDefault()
             ?? throw new Exception("no view " + what + " on this screen");
     }
 
@@ -163,6 +164,7 @@ static class Device
         var v = Find(what);
         if (!Shown(v)) throw new Exception(what + " is not visible");
         if (!v.Enabled) throw new Exception(what + " is disabled");
+        while (!v.HasClick && !(v is CompoundButton) && v.Parent is View p) v = p; // the touch goes to the clickable parent
         if (longPress) v.PerformLongClick();
         else if (!v.PerformClick() && v is CompoundButton cb) cb.Checked = !cb.Checked;
     }
