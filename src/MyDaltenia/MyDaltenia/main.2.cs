@@ -393,6 +393,7 @@ namespace MyDaltenia
                     {
 
                         new System.Threading.Thread(new System.Threading.ThreadStart(() => {
+                            SessionInfo.ChatClient.SendMessage(msg).Wait();
                             Msg1.FindViewById(Resource.Id.liveinfo).Visibility = ViewStates.Visible;
                         })).Start();
                         Tools.Save(SessionInfo, this);
