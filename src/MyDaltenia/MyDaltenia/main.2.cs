@@ -461,7 +461,7 @@ namespace MyDaltenia
                     });
 
                 }
-                ((TextView)FindViewById<EditText>(Resource.Id.msg_text)).Text = "";
+                ((TextView)FindViewById<EditText>(Resource.Id.txtsendmsg)).Text = "";
             }
             catch { }
         }

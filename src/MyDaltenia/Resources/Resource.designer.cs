@@ -480,8 +480,6 @@ namespace MyDaltenia
 			
 			public const int msg_layout_inner = 0x7f0800b0;
 			
-			public const int msg_text = 0x7f0800b1;
-			
 			public const int MultiItemText = 0x7f0800b2;
 			
 			public const int nav_image = 0x7f0800b3;
