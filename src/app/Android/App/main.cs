@@ -652,6 +652,7 @@ namespace MyDaltenia
                                         try
                                         {
                                             ChatLayout = null;
+                                            Started = false;
                                           
 
                                             var thread3 = new System.Threading.Thread(async () =>
