@@ -393,6 +393,7 @@ namespace MyDaltenia
                     {
 
                         new System.Threading.Thread(new System.Threading.ThreadStart(() => {
+                            SessionInfo.ChatClient.SendMessage(msg).Wait();
                             Msg1.FindViewById(Resource.Id.liveinfo).Visibility = ViewStates.Visible;
                         })).Start();
                         Tools.Save(SessionInfo, this);
@@ -460,7 +461,7 @@ namespace MyDaltenia
                     });
 
                 }
-                ((TextView)FindViewById<EditText>(Resource.Id.msg_text)).Text = "";
+                ((TextView)FindViewById<EditText>(Resource.Id.txtsendmsg)).Text = "";
             }
             catch { }
         }
