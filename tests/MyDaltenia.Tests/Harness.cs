@@ -59,7 +59,7 @@ namespace MyDaltenia.Tests
         readonly Process process;
         public readonly string Data;
 
-        public Phone(Backend backend, string data = null, string rest = null)
+        public Phone(Backend backend, string data = null, string rest = null, string appRest = null)
         {
             Data = data ?? Path.Combine(Path.GetTempPath(), "mydaltenia-test-" + Guid.NewGuid().ToString("N"));
             var psi = new ProcessStartInfo("dotnet", $"\"{Paths.Built("Device")}\"")
@@ -69,7 +69,7 @@ namespace MyDaltenia.Tests
                 StandardOutputEncoding = Encoding.UTF8,
             };
             psi.Environment["MYDALTENIA_REST"] = rest ?? backend.Url + "/MyDalteniaRest.svc";
-            psi.Environment["MYDALTENIA_APP_REST"] = backend.Url + "/AppRest.svc";
+            psi.Environment["MYDALTENIA_APP_REST"] = appRest ?? backend.Url + "/AppRest.svc";
             psi.Environment["MYDALTENIA_CHAT"] = backend.Url + "/livezilla";
             psi.Environment["MYDALTENIA_PING1"] = "127.0.0.2";
             psi.Environment["MYDALTENIA_PING2"] = "127.0.0.3";

@@ -55,7 +55,7 @@ namespace MyDaltenia.Tests
         public void PolledNotificationsShowOnceAndOpenOrDismissThroughTheDeepLinks()
         {
             string data;
-            using (var phone = new Phone(backend))
+            using (var phone = new Phone(backend, appRest: "http://127.0.0.1:9/AppRest.svc"))
             {
                 data = phone.Data;
                 phone.LogIn();
