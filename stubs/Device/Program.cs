@@ -164,7 +164,11 @@ static class Device
         if (!Shown(v)) throw new Exception(what + " is not visible");
         if (!v.Enabled) throw new Exception(what + " is disabled");
         if (longPress) v.PerformLongClick();
-        else if (!v.PerformClick() && v is CompoundButton cb) cb.Checked = !cb.Checked;
+        else if (!v.PerformClick())
+        {
+            if (v is CompoundButton cb) cb.Checked = !cb.Checked;
+            else for (var p = v.Parent as View; p != null && !p.PerformClick(); p = p.Parent as View) { }
+        }
     }
 
     static string Screen()
