@@ -33,6 +33,7 @@ namespace Android.Content
                 case LocationService: return new Android.Locations.LocationManager();
                 case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
                 case TelephonyService: return new Android.Telephony.TelephonyManager();
+                case LayoutInflaterService: return new Android.Views.LayoutInflater(this);
             }
             return null;
         }
