@@ -353,7 +353,7 @@ namespace MyDaltenia
                                              HideProgressDialog();
                                              this.RunOnUiThread(new Action(() =>
                                              {
-                                                 try { ShowRegisterUser(0); }
+                                                 try { InitRegister(null); }
                                                  catch (Exception) { }
                                              }));
                                          }
@@ -379,7 +379,7 @@ namespace MyDaltenia
                                                  HideProgressDialog();
                                                  this.RunOnUiThread(new Action(() =>
                                                  {
-                                                     try { ShowRegisterUser(1); }
+                                                     try { InitRegister(null); }
                                                      catch (Exception) { }
                                                  }));
                                              }
