@@ -110,7 +110,7 @@ namespace MyDaltenia
                     };
 
                     Button Uploadbtn = (Button)vg.FindViewById(Resource.Id.btnUploadDocumentImage);
-                    ImageView img = vg.FindViewById<ImageView>(Resource.Id.imgUploadImage);
+                    ImageView img = vg.FindViewById<ImageView>(Resource.Id.showdocimg);
                     img.Click += UploadOnClick;
                     if (DocumentToUpload != null)
                         img.SetImageBitmap(DocumentToUpload);

@@ -832,6 +832,7 @@ namespace MyDaltenia
                                 try
                                 {
                                     ((ViewGroup)FindViewById<FrameLayout>(Resource.Id.HomeLayout)).AddView(newBuyLayout, new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent));
+                                    InitUploadDocs(newBuyLayout);
 
                                     ImageView profile = newBuyLayout.FindViewById<ImageView>(Resource.Id.profile);
                                     profile.SetImageResource(Resource.Drawable.profile);

@@ -364,7 +364,6 @@ namespace MyDaltenia
 			
 			public const int imgReceiptScr = 0x7f080076;
 			
-			public const int imgUploadImage = 0x7f080077;
 			
 			public const int includes = 0x7f080078;
 			
