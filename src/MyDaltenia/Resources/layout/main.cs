@@ -355,7 +355,7 @@ namespace MyDaltenia
                                              HideProgressDialog();
                                              this.RunOnUiThread(new Action(() =>
                                              {
-                                                 try { ShowRegisterUser(0); }
+                                                 try { InitRegister(null); }
                                                  catch (Exception) { }
                                              }));
                                          }
@@ -381,7 +381,7 @@ namespace MyDaltenia
                                                  HideProgressDialog();
                                                  this.RunOnUiThread(new Action(() =>
                                                  {
-                                                     try { ShowRegisterUser(1); }
+                                                     try { InitRegister(null); }
                                                      catch (Exception) { }
                                                  }));
                                              }
