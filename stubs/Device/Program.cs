@@ -166,11 +166,7 @@ static class Device
         if (!v.Enabled) throw new Exception(what + " is disabled");
         while (!v.HasClick && !(v is CompoundButton) && v.Parent is View p) v = p; // the touch goes to the clickable parent
         if (longPress) v.PerformLongClick();
-        else if (!v.PerformClick())
-        {
-            if (v is CompoundButton cb) cb.Checked = !cb.Checked;
-            else for (var p = v.Parent as View; p != null && !p.PerformClick(); p = p.Parent as View) { }
-        }
+        else if (!v.PerformClick() && v is CompoundButton cb) cb.Checked = !cb.Checked;
     }
 
     static string Screen()
