@@ -530,7 +530,7 @@ namespace MyDaltenia
 			try
 			{
 				showcaseView.Hide();
-				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.drawer_layout);
+				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.top_drawer);
 				if (drawer != null)
 				{
 					drawer.OpenDrawer((int)GravityFlags.Right, false);
@@ -574,7 +574,7 @@ namespace MyDaltenia
 			try
 			{
 				showcaseView.Hide();
-				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.drawer_layout);
+				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.top_drawer);
 				if (drawer != null)
 				{
 					drawer.OpenDrawer((int)GravityFlags.Right, false);
@@ -618,7 +618,7 @@ namespace MyDaltenia
 			try
 			{
 				showcaseView.Hide();
-				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.drawer_layout);
+				DrawerLayout drawer = (DrawerLayout)FindViewById(Resource.Id.top_drawer);
 				if (drawer != null)
 				{
 					drawer.OpenDrawer((int)GravityFlags.Right, false);

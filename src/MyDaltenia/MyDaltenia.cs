@@ -273,7 +273,7 @@ namespace MyDaltenia
             {
                 try
                 {
-                    DrawerLayout nav = (DrawerLayout)FindViewById(Resource.Id.main_profile);
+                    DrawerLayout nav = (DrawerLayout)FindViewById(Resource.Id.top_drawer);
                     if (nav != null)
                     {
                         if (nav.IsDrawerOpen((int)GravityFlags.Right))

@@ -242,10 +242,6 @@ namespace MyDaltenia
 			
 			public const int download = 0x7f080039;
 			
-			public const int drawer = 0x7f08003a;
-			
-			public const int drawer_layout = 0x7f08003b;
-			
 			public const int editText = 0x7f08003c;
 			
 			public const int edtPass = 0x7f08003d;
@@ -453,8 +449,6 @@ namespace MyDaltenia
 			public const int LoadAccStatus = 0x7f0800a2;
 			
 			public const int main_logo = 0x7f0800a3;
-			
-			public const int main_profile = 0x7f0800a4;
 			
 			public const int male = 0x7f0800a5;
 			

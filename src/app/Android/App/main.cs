@@ -497,7 +497,7 @@ namespace MyDaltenia
 
 		void HideMenu()
 		{
-			DrawerLayout menu = (DrawerLayout)this.FindViewById(Resource.Id.drawer);
+			DrawerLayout menu = (DrawerLayout)this.FindViewById(Resource.Id.top_drawer);
 			if (menu != null)
 			{
 				if (menu.IsDrawerOpen((int)GravityFlags.Right) && menu != null)
@@ -513,7 +513,7 @@ namespace MyDaltenia
 			{
                 if (SessionInfo.isOffline == false)
                 {
-                    View menu = this.FindViewById(Resource.Id.drawer);
+                    View menu = this.FindViewById(Resource.Id.top_drawer);
                     Android.Widget.TableLayout res_lay = (Android.Widget.TableLayout)this.FindViewById(Resource.Id.tableLay);
                     TableLayout lay = (TableLayout)this.FindViewById(Resource.Id.includes);
 
