@@ -163,9 +163,9 @@ namespace MyDaltenia
         {
             try
             {
-                if (convertView.FindViewById<LinearLayout>(Resource.Id.infoBuylist).Visibility == ViewStates.Visible)
+                if (convertView.FindViewById<LinearLayout>(Resource.Id.InfoBuyList).Visibility == ViewStates.Visible)
                 {
-                    convertView.FindViewById<LinearLayout>(Resource.Id.infoBuylist).Visibility = ViewStates.Gone;
+                    convertView.FindViewById<LinearLayout>(Resource.Id.InfoBuyList).Visibility = ViewStates.Gone;
                 }
                 else
                 {

@@ -368,8 +368,6 @@ namespace MyDaltenia
 			
 			public const int InfoBuyList = 0x7f08007a;
 			
-			public const int infoBuylist = 0x7f08007b;
-			
 			public const int inputAccount = 0x7f08007c;
 			
 			public const int inputAddress = 0x7f08007d;
