@@ -999,8 +999,6 @@ namespace MyDaltenia
                         });
                         foreach (PromotionCategories c in resp.Promotions) 
                         {
-                            QuickPromotionItem item = new QuickPromotionItem();
-                            item.Header = c.Name;
                             if (c.Promotions.Count > 0)
                             {
                                 RunOnUiThread(() =>
@@ -1014,6 +1012,8 @@ namespace MyDaltenia
                             }
                             foreach (Promotion prom in c.Promotions)
                             {
+                                QuickPromotionItem item = new QuickPromotionItem();
+                                item.Header = c.Name;
                                 item.Text = prom.Desc;
                                 item.Price = string.Format("{0:N}", prom.Price).Replace(".00", "").Replace("/00", "") + " ریال";
                                 item.ID = prom.PromID;
