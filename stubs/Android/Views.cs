@@ -90,7 +90,9 @@ namespace Android.Views
         readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
 
-        public IReadOnlyList<View> Children => children;
+        /// <summary>The child views, as laid out now (a layout pass may rebuild them first).</summary>
+        public IReadOnlyList<View> Children { get { OnLayoutPass(); return children; } }
+        protected virtual void OnLayoutPass() { }
         public int ChildCount => children.Count;
         public View GetChildAt(int i) => i >= 0 && i < children.Count ? children[i] : null;
 

@@ -158,10 +158,17 @@ namespace Android.Widget
                 Refresh(null, null);
             }
         }
+        int built;
+        /// <summary>As a real layout pass re-reads the adapter's count, items added since are built now.</summary>
+        protected override void OnLayoutPass()
+        {
+            if (adapter != null && adapter.Count != built) Refresh(null, null);
+        }
         void Refresh(object s, EventArgs e)
         {
             RemoveAllViews();
             if (adapter == null) return;
+            built = adapter.Count;
             for (int i = 0; i < adapter.Count; i++)
             {
                 var v = adapter.GetView(i, null, this);
