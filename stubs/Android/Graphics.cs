@@ -130,6 +130,16 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         public int ResourceId { get; set; }
+
+        /// <summary>The drawable a resource id names: an &lt;animation-list&gt; file gives an AnimationDrawable.</summary>
+        internal static Drawable Of(int id)
+        {
+            var name = Phone.ResourceName("Drawable", id);
+            using var s = name == null ? null : Phone.AppResource("drawable." + name + ".xml");
+            var d = s != null && System.Xml.Linq.XElement.Load(s).Name.LocalName == "animation-list" ? new AnimationDrawable() : new Drawable();
+            d.ResourceId = id;
+            return d;
+        }
     }
 
     public class BitmapDrawable : Drawable

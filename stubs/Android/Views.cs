@@ -68,8 +68,8 @@ namespace Android.Views
         }
         public bool HasClick => Click != null || LongClick != null;
 
-        public void SetBackgroundResource(int id) { BackgroundResource = id; Background = new Android.Graphics.Drawables.Drawable { ResourceId = id }; }
-        public void SetBackgroundColor(Android.Graphics.Color c) { }
+        public void SetBackgroundResource(int id) { BackgroundResource = id; Background = Android.Graphics.Drawables.Drawable.Of(id); }
+        public void SetBackgroundColor(Android.Graphics.Color c) { BackgroundResource = 0; Background = new Android.Graphics.Drawables.Drawable(); }
         public void SetY(float y) { }
         public void SetX(float x) { }
         public void BringToFront() { }

@@ -204,6 +204,7 @@ static class Device
             if (v is CompoundButton c && c.Checked) sb.Append(" (checked)");
             if (v is ImageView iv && iv.Drawable != null)
                 sb.Append(" [").Append(iv.ImageResource != 0 ? Phone.ResourceName("Drawable", iv.ImageResource) : "picture").Append(']');
+            if (v.Background is Android.Graphics.Drawables.AnimationDrawable ad && ad.IsRunning) sb.Append(" (blinking)");
             if (v is ProgressBar p) sb.Append(" [").Append(p.Progress).Append('/').Append(p.Max).Append(']');
             if (v is Android.Support.V4.Widget.DrawerLayout d && d.Open) sb.Append(" (drawer open)");
             sb.AppendLine();
