@@ -161,6 +161,7 @@ static class Device
             return;
         }
         var v = Find(what);
+        while (!v.HasClick && !v.Clickable && v.Parent is View p) v = p; // a touch goes on to the view that takes it
         if (!Shown(v)) throw new Exception(what + " is not visible");
         if (!v.Enabled) throw new Exception(what + " is disabled");
         if (longPress) v.PerformLongClick();
