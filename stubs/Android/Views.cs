@@ -68,8 +68,8 @@ namespace Android.Views
         }
         public bool HasClick => Click != null || LongClick != null;
 
-        public void SetBackgroundResource(int id) { BackgroundResource = id; Background = new Android.Graphics.Drawables.Drawable { ResourceId = id }; }
-        public void SetBackgroundColor(Android.Graphics.Color c) { }
+        public void SetBackgroundResource(int id) { BackgroundResource = id; Background = Android.Graphics.Drawables.Drawable.Of(id); }
+        public void SetBackgroundColor(Android.Graphics.Color c) { BackgroundResource = 0; Background = new Android.Graphics.Drawables.Drawable(); }
         public void SetY(float y) { }
         public void SetX(float x) { }
         public void BringToFront() { }
@@ -90,7 +90,9 @@ namespace Android.Views
         readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
 
-        public IReadOnlyList<View> Children => children;
+        /// <summary>The child views, as laid out now (a layout pass may rebuild them first).</summary>
+        public IReadOnlyList<View> Children { get { OnLayoutPass(); return children; } }
+        protected virtual void OnLayoutPass() { }
         public int ChildCount => children.Count;
         public View GetChildAt(int i) => i >= 0 && i < children.Count ? children[i] : null;
 

@@ -162,6 +162,7 @@ static class Device
             return;
         }
         var v = Find(what);
+        while (!v.HasClick && !v.Clickable && v.Parent is View p) v = p; // a touch goes on to the view that takes it
         if (!Shown(v)) throw new Exception(what + " is not visible");
         if (!v.Enabled) throw new Exception(what + " is disabled");
         while (!v.HasClick && !(v is CompoundButton) && v.Parent is View p) v = p; // the touch goes to the clickable parent
@@ -206,6 +207,7 @@ static class Device
             if (v is CompoundButton c && c.Checked) sb.Append(" (checked)");
             if (v is ImageView iv && iv.Drawable != null)
                 sb.Append(" [").Append(iv.ImageResource != 0 ? Phone.ResourceName("Drawable", iv.ImageResource) : "picture").Append(']');
+            if (v.Background is Android.Graphics.Drawables.AnimationDrawable ad && ad.IsRunning) sb.Append(" (blinking)");
             if (v is ProgressBar p) sb.Append(" [").Append(p.Progress).Append('/').Append(p.Max).Append(']');
             if (v is Android.Support.V4.Widget.DrawerLayout d && d.Open) sb.Append(" (drawer open)");
             sb.AppendLine();
