@@ -155,7 +155,7 @@ namespace Android.Widget
                 if (adapter != null) adapter.Changed -= Refresh;
                 adapter = value;
                 if (adapter != null) adapter.Changed += Refresh;
-                Phone.Post(() => Refresh(null, null)); // item views are made at the next layout pass, as on a phone
+                Refresh(null, null);
             }
         }
         int built;

@@ -162,10 +162,9 @@ static class Device
             return;
         }
         var v = Find(what);
-        while (!v.HasClick && !v.Clickable && v.Parent is View p) v = p; // a touch goes on to the view that takes it
+        while (!v.HasClick && !v.Clickable && !(v is CompoundButton) && v.Parent is View p) v = p; // a touch goes on to the view that takes it
         if (!Shown(v)) throw new Exception(what + " is not visible");
         if (!v.Enabled) throw new Exception(what + " is disabled");
-        while (!v.HasClick && !(v is CompoundButton) && v.Parent is View p) v = p; // the touch goes to the clickable parent
         if (longPress) v.PerformLongClick();
         else if (!v.PerformClick() && v is CompoundButton cb) cb.Checked = !cb.Checked;
     }
