@@ -16,15 +16,12 @@ namespace MyDaltenia
         public List<MenuItems> Submenus = new List<MenuItems>();
     }
 
-    public class MenuAdapter : BaseAdapter<MenuItems>
+    public class MenuAdapter : ItemsAdapter<MenuItems>
     {
-        Context context;
         MenuItems opened = null;
-        public List<MenuItems> items = new List<MenuItems>();
 
-        public MenuAdapter(Context context)
+        public MenuAdapter(Context context) : base(context, Resource.Layout.MenuItem)
         {
-            this.context = context;
         }
 
         List<MenuItems> Shown()
@@ -49,41 +46,27 @@ namespace MyDaltenia
             get { return Shown().Count; }
         }
 
-        public override long GetItemId(int position)
+        protected override void Bind(View view, MenuItems item)
         {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            var item = Shown()[position];
-            View view = LayoutInflater.From(context).Inflate(Resource.Layout.MenuItem, parent, false);
-            try
+            view.FindViewById<TextView>(Resource.Id.MenuItemText).Text = item.Text;
+            if (item.drawableid != 0)
+                view.FindViewById<ImageView>(Resource.Id.MenuItemIcon).SetImageResource(item.drawableid);
+            view.Click += (sender, e) =>
             {
-                view.FindViewById<TextView>(Resource.Id.MenuItemText).Text = item.Text;
-                if (item.drawableid != 0)
-                    view.FindViewById<ImageView>(Resource.Id.MenuItemIcon).SetImageResource(item.drawableid);
-                view.Click += (sender, e) =>
+                try
                 {
-                    try
+                    if (item.hasMenu)
                     {
-                        if (item.hasMenu)
-                        {
-                            opened = opened == item ? null : item;
-                            NotifyDataSetChanged();
-                        }
-                        if (item.ev != null)
-                            item.ev(sender, e);
+                        opened = opened == item ? null : item;
+                        NotifyDataSetChanged();
                     }
-                    catch (Exception)
-                    {
-                    }
-                };
-            }
-            catch (Exception)
-            {
-            }
-            return view;
+                    if (item.ev != null)
+                        item.ev(sender, e);
+                }
+                catch (Exception)
+                {
+                }
+            };
         }
     }
 }

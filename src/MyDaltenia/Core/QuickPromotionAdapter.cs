@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -15,56 +14,28 @@ namespace MyDaltenia
         public EventHandler ev;
     }
 
-    public class QuickPromotionAdapter : BaseAdapter<QuickPromotionItem>
+    public class QuickPromotionAdapter : ItemsAdapter<QuickPromotionItem>
     {
-        Context context;
-        public List<QuickPromotionItem> items = new List<QuickPromotionItem>();
-
-        public QuickPromotionAdapter(Context context)
+        public QuickPromotionAdapter(Context context) : base(context, Resource.Layout.QuickPromotionItem)
         {
-            this.context = context;
         }
 
-        public override QuickPromotionItem this[int position]
+        protected override void Bind(View view, QuickPromotionItem item)
         {
-            get { return items[position]; }
-        }
-
-        public override int Count
-        {
-            get { return items.Count; }
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            View view = LayoutInflater.From(context).Inflate(Resource.Layout.QuickPromotionItem, parent, false);
-            try
+            view.FindViewById<TextView>(Resource.Id.QuickPromotionItemHeader).Text = item.Header;
+            view.FindViewById<TextView>(Resource.Id.QuickPromotionItemText).Text = item.Text;
+            view.FindViewById<TextView>(Resource.Id.QuickPromotionItemPrice).Text = item.Price;
+            view.Click += (sender, e) =>
             {
-                var item = items[position];
-                view.FindViewById<TextView>(Resource.Id.QuickPromotionItemHeader).Text = item.Header;
-                view.FindViewById<TextView>(Resource.Id.QuickPromotionItemText).Text = item.Text;
-                view.FindViewById<TextView>(Resource.Id.QuickPromotionItemPrice).Text = item.Price;
-                view.Click += (sender, e) =>
+                try
                 {
-                    try
-                    {
-                        if (item.ev != null)
-                            item.ev(sender, e);
-                    }
-                    catch (Exception)
-                    {
-                    }
-                };
-            }
-            catch (Exception)
-            {
-            }
-            return view;
+                    if (item.ev != null)
+                        item.ev(sender, e);
+                }
+                catch (Exception)
+                {
+                }
+            };
         }
     }
 }

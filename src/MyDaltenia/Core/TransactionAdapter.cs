@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
@@ -15,46 +13,18 @@ namespace MyDaltenia
         public string Time = "";
     }
 
-    public class TransactionAdapter : BaseAdapter<TransactionItem>
+    public class TransactionAdapter : ItemsAdapter<TransactionItem>
     {
-        Context context;
-        public List<TransactionItem> items = new List<TransactionItem>();
-
-        public TransactionAdapter(Context context)
+        public TransactionAdapter(Context context) : base(context, Resource.Layout.TransactionItem)
         {
-            this.context = context;
         }
 
-        public override TransactionItem this[int position]
+        protected override void Bind(View view, TransactionItem item)
         {
-            get { return items[position]; }
-        }
-
-        public override int Count
-        {
-            get { return items.Count; }
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            View view = convertView ?? LayoutInflater.From(context).Inflate(Resource.Layout.TransactionItem, parent, false);
-            try
-            {
-                var item = items[position];
-                view.FindViewById<TextView>(Resource.Id.TransactionItemText).Text = item.Text;
-                view.FindViewById<TextView>(Resource.Id.TransactionItemInfo).Text = item.Info;
-                view.FindViewById<TextView>(Resource.Id.TransactionItemType).Text = item.Type;
-                view.FindViewById<TextView>(Resource.Id.TransactionItemTime).Text = item.Time;
-            }
-            catch (Exception)
-            {
-            }
-            return view;
+            view.FindViewById<TextView>(Resource.Id.TransactionItemText).Text = item.Text;
+            view.FindViewById<TextView>(Resource.Id.TransactionItemInfo).Text = item.Info;
+            view.FindViewById<TextView>(Resource.Id.TransactionItemType).Text = item.Type;
+            view.FindViewById<TextView>(Resource.Id.TransactionItemTime).Text = item.Time;
         }
     }
 }
