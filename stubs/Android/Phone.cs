@@ -16,7 +16,6 @@ namespace StandIn
     {
         static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         static Thread uiThread;
-        static readonly object gate = new object();
         static int busy;
 
         public static Assembly AppAssembly;

@@ -50,6 +50,24 @@ namespace MyDaltenia.Tests
         }
     }
 
+    static class Wait
+    {
+        /// <summary>What the read gives once it holds the text (fails after the timeout).</summary>
+        public static string Until(Func<string> read, string text, int ms = 15000)
+        {
+            var sw = Stopwatch.StartNew();
+            string shown;
+            do
+            {
+                shown = read();
+                if (shown.Contains(text)) return shown;
+                Thread.Sleep(200);
+            } while (sw.ElapsedMilliseconds < ms);
+            Assert.Fail("never showed \"" + text + "\":\n" + shown);
+            return shown;
+        }
+    }
+
     [CollectionDefinition("device")]
     public class DeviceCollection : ICollectionFixture<Backend> { }
 
@@ -90,18 +108,7 @@ namespace MyDaltenia.Tests
         }
 
         /// <summary>The screen once it shows the text (fails after the timeout).</summary>
-        public string WaitFor(string text, int ms = 15000)
-        {
-            var sw = Stopwatch.StartNew();
-            string screen;
-            do
-            {
-                screen = Do("screen");
-                if (screen.Contains(text)) return screen;
-            } while (sw.ElapsedMilliseconds < ms);
-            Assert.Fail("the screen never showed \"" + text + "\":\n" + screen);
-            return screen;
-        }
+        public string WaitFor(string text, int ms = 15000) => Wait.Until(() => Do("screen"), text, ms);
 
         public string LogIn(string user = "1001", string password = "1234")
         {

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Xunit;
 
 namespace MyDaltenia.Tests
@@ -13,22 +12,7 @@ namespace MyDaltenia.Tests
             backend.Post("/debug/reset");
         }
 
-        /// <summary>What the read gives once it holds the text (fails after 15 seconds).</summary>
-        static string WaitFor(Func<string> read, string text)
-        {
-            var sw = Stopwatch.StartNew();
-            string shown;
-            do
-            {
-                shown = read();
-                if (shown.Contains(text)) return shown;
-                Thread.Sleep(200);
-            } while (sw.ElapsedMilliseconds < 15000);
-            Assert.Fail("never showed \"" + text + "\":\n" + shown);
-            return shown;
-        }
-
-        static string WaitFor(Phone phone, string command, string text) => WaitFor(() => phone.Do(command), text);
+        static string WaitFor(Phone phone, string command, string text) => Wait.Until(() => phone.Do(command), text);
 
         [Fact]
         public void WidgetAsksToSignInShowsTheAccountAfterATapAndTheOfflineMessage()
@@ -65,14 +49,14 @@ namespace MyDaltenia.Tests
                 WaitFor(phone, "notifications", "notification 0: اطلاعیه قطعی برنامه ریزی شده | به دلیل ارتقای تجهیزات");
                 phone.Do("notification-tap 0");
                 Assert.Contains("http://isp.example/news/dga-news", phone.Do("intents"));
-                WaitFor(() => backend.Get("/debug/user/1001"), "\"readNotifications\":[{\"id\":1,\"opened\":true,");
+                Wait.Until(() => backend.Get("/debug/user/1001"), "\"readNotifications\":[{\"id\":1,\"opened\":true,");
             }
             using (var phone = new Phone(backend, data))
             {
                 var shown = WaitFor(phone, "notifications", "notification 0: جشنواره تابستانه | با خرید بسته های سه ماهه 20 درصد ترافیک هدیه بگیرید. [picture]");
                 Assert.DoesNotContain("اطلاعیه قطعی", shown);
                 phone.Do("notification-dismiss 0");
-                WaitFor(() => backend.Get("/debug/user/1001"), "{\"id\":2,\"opened\":false,");
+                Wait.Until(() => backend.Get("/debug/user/1001"), "{\"id\":2,\"opened\":false,");
             }
         }
     }
