@@ -202,9 +202,9 @@ namespace MyDaltenia
 										{
 											if (sStatus.UsingFireCracker)
 											{
-												step = Convert.ToInt32((sStatus.FireCracker.Used * 100) / sStatus.FireCracker.Traffic);
+												int fcStep = Convert.ToInt32((sStatus.FireCracker.Used * 100) / sStatus.FireCracker.Traffic);
 												FindViewById<ProgressBar>(Resource.Id.pgFc).Max = 100;
-												FindViewById<ProgressBar>(Resource.Id.pgFc).Progress = step;
+												FindViewById<ProgressBar>(Resource.Id.pgFc).Progress = fcStep;
 												string trafic = "";
 												System.Globalization.CultureInfo enUS = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
 												if (sStatus.FireCracker.Traffic > 1024)

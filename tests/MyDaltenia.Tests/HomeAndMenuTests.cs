@@ -31,6 +31,7 @@ namespace MyDaltenia.Tests
             Assert.Contains("#txtExpireRemain \"2 روز دیگر\" (blinking)", home);
             Assert.Contains("#txtFireCretItems \"فشفشه 2.00 گیگابایت\"", home);
             Assert.Contains("1.50 گیگابایت\"", home);
+            Assert.Contains("#pgFc [25/100]", phone.WaitFor("#expPb [970/1000]"));
             Assert.Contains("#star2 [star]", home);
             Assert.Contains("#star3 [starsoft]", home);
             phone.Do("tap menu_but");

@@ -90,10 +90,15 @@ namespace MyDaltenia.Tests
         [Fact]
         public void LocationIsSentOnceThePermissionIsGranted()
         {
-            using var phone = new Phone(backend);
-            phone.LogIn();
+            string data;
+            using (var first = new Phone(backend))
+            {
+                data = first.Data;
+                first.LogIn();
+            }
+            // a restored session asks too
+            using var phone = new Phone(backend, data);
             phone.Do("location 35.7 51.4");
-            phone.Do("open myhiweb://panel?action=payment&message=x");
             Assert.Contains("ACCESS_FINE_LOCATION", phone.WaitFor("[permission asked]"));
             phone.Do("grant");
             phone.Do("open myhiweb://panel?action=payment&message=y");

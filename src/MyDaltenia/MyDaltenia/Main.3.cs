@@ -347,6 +347,7 @@ namespace MyDaltenia
                         {
                             SetContentView(Resource.Layout.webview);
                             GotoChatPage();
+                            ShowPage4 = () => m61.ev(sender, e);
                         }
                         catch(Exception ex)
                         {

@@ -19,6 +19,11 @@ namespace MyDaltenia
             try
             {
                 base.OnCreate(savedInstanceState);
+                try
+                {
+                    Sdk = Convert.ToInt32(Build.VERSION.Sdk);
+                }
+                catch { }
 
                 SetContentView(Resource.Layout.rt1);
                 try
