@@ -104,7 +104,8 @@ namespace StandIn
             });
         }
 
-        /// <summary>Hands an intent to the system: the app's own components run, anything else is recorded.</summary>
+        /// <summary>Hands an intent to the system: the app's own components run, an implicit intent goes to the
+        /// activity whose declared filter takes its action and scheme, anything else is recorded.</summary>
         public static void Dispatch(Context from, Intent intent)
         {
             if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType))
@@ -112,9 +113,11 @@ namespace StandIn
                 Launch(intent.ComponentType, intent);
                 return;
             }
-            if (intent.Data != null && intent.Data.Scheme == "myhiweb")
+            var declared = Components<ActivityAttribute>().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>()
+                .Any(f => f.Actions.Contains(intent.Action) && f.DataScheme == intent.Data?.Scheme));
+            if (declared != null)
             {
-                Launch(Launcher, intent);
+                Launch(declared, intent);
                 return;
             }
             lock (Handed) Handed.Add(intent);

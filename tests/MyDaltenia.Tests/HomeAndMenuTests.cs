@@ -293,7 +293,10 @@ namespace MyDaltenia.Tests
             Assert.Contains("#message_textview \"پرداخت موفق\"", phone.WaitFor("پرداخت موفق"));
             phone.Do("open myhiweb://panel?action=openurl&id=1&url=http://isp.example/news/dga-news");
             phone.Do("open myhiweb://panel?action=dismissnot&id=2");
-            Assert.Contains("android.intent.action.VIEW http://isp.example/news/dga-news", phone.Do("intents"));
+            phone.Do("open other://x");
+            var intents = phone.Do("intents");
+            Assert.Contains("android.intent.action.VIEW http://isp.example/news/dga-news", intents);
+            Assert.Contains("android.intent.action.VIEW other://x", intents);
             string user = "";
             for (int i = 0; i < 50 && !user.Contains("\"id\":2,"); i++, System.Threading.Thread.Sleep(200))
                 user = backend.Get("/debug/user/1001");

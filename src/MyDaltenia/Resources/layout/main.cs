@@ -23,6 +23,9 @@ namespace MyDaltenia
         , ResizeableActivity = true
         , SupportsPictureInPicture = true
         )]
+    [IntentFilter(new[] { Android.Content.Intent.ActionView }
+        , Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable }
+        , DataScheme = "myhiweb")]
     public partial class main : AppCompatActivity, ILocationListener, Android.Animation.Animator.IAnimatorListener, IOnShowcaseEventListener
     {
         #region Variable
