@@ -171,6 +171,9 @@ namespace MyDaltenia.Tests
             Assert.Contains("ImageView #BillPic [picture]", page);
             Assert.DoesNotContain("imgReceiptScr", page);
             File.Delete(image);
+            backend.Post("/debug/reset");
+            Open(phone, "آپلود مدارک");
+            Assert.DoesNotContain("#ProgressDialog", phone.WaitFor("نشست شما منقضی شده است."));
         }
     }
 }

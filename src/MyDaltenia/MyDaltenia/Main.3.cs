@@ -947,10 +947,16 @@ namespace MyDaltenia
                                 }
                             });
                         }
+                        else
+                        {
+                            HideProgressDialog();
+                            ShowMessage(res.Message, "آپلود مدارک", "تایید", "", "", MsgButtons.OK);
+                        }
                     }
                     catch (Exception ex)
                     {
-
+                        HideProgressDialog();
+                        ShowMessage("لطفا مجددا تلاش نمایید.", "آپلود مدارک", "تایید", "", "", MsgButtons.OK);
                     }
                 })).Start();
             }
