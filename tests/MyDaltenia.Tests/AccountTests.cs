@@ -160,7 +160,6 @@ namespace MyDaltenia.Tests
             phone.Do("tap imgReceiptScr");
             phone.Do("tap showdocimg");
             phone.Do("grant");
-            phone.Do("tap showdocimg");
             phone.Do("pick " + image);
             phone.Do("tap btnUploadDocumentImage");
             phone.WaitFor("مدرک شما با موفقیت آپلود شد");

@@ -719,6 +719,14 @@ namespace MyDaltenia
                         }
                         break;
                     }
+                case 4:
+                    {
+                        if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
+                        {
+                            UploadOnClick(this, new EventArgs());
+                        }
+                        break;
+                    }
                 case 3:
                     {
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
@@ -801,7 +809,7 @@ namespace MyDaltenia
                 }
                 else
                 {
-                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, 0);
+                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, 4);
                 }
             }
         }
