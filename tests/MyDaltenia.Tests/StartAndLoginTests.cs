@@ -32,6 +32,8 @@ namespace MyDaltenia.Tests
                 Assert.Contains("سرویس ۱۶ مگابیت یک ماهه", home);
                 Assert.DoesNotContain("btnLogin", home);
             }
+            using (var down = new Phone(backend, data, rest: "http://127.0.0.1:9/MyDalteniaRest.svc"))
+                down.WaitFor("btnLogin", 30000);
         }
 
         [Fact]

@@ -121,9 +121,11 @@ namespace MyDaltenia
 
 
 
-        public bool Relogin(bool FirstPage)
+        public bool Relogin(bool FirstPage, int Tries = 0)
         {
             bool ret = false;
+            if (Tries > 3)
+                return ret;
             try
             {
                 if (!SessionInfo.isOffline)
@@ -152,7 +154,7 @@ namespace MyDaltenia
                     catch (Exception)
                     {
                         System.Threading.Thread.Sleep(2000);
-                        ret = Relogin(FirstPage);
+                        ret = Relogin(FirstPage, Tries + 1);
                     }
 
                 }
@@ -180,7 +182,7 @@ namespace MyDaltenia
                 }
 
                 System.Threading.Thread.Sleep(5000);
-                ret = Relogin(FirstPage);
+                ret = Relogin(FirstPage, Tries + 1);
 
             }
 
