@@ -229,15 +229,17 @@ namespace MyDaltenia
                         try
                         {
                             LoginInfoRest logininfo = new LoginInfoRest();
+                            var read = new System.Threading.ManualResetEvent(false);
                             this.RunOnUiThread(() => {
                                 try
                                 {
-                                    SessionInfo.UserName = Convert.ToInt64(FindViewById<TextView>(Resource.Id.username).Text);
+                                    SessionInfo.UserName = Convert.ToInt64(FindViewById<TextView>(Resource.Id.username).Text.ToEnglishDigit());
                                     SessionInfo.Password = FindViewById<TextView>(Resource.Id.password).Text;
                                 }
                                 catch { }
+                                read.Set();
                             });
-                            System.Threading.Thread.Sleep(200);
+                            read.WaitOne();
                             logininfo.Username = Convert.ToInt64(SessionInfo.UserName.ToString().ToEnglishDigit());
                             logininfo.Password = Tools.CalculateMD5Hash(Tools.CalculateMD5Hash(SessionInfo.Password.ToEnglishDigit()));
                             SessionInfo.Password = logininfo.Password;
@@ -583,7 +585,7 @@ namespace MyDaltenia
                 Action ButClick = new Action(() => {
                     try
                     {
-                        string url2 = "http://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + PayPrice.Text + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
+                        string url2 = "http://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + Uri.EscapeDataString(PayPrice.Text) + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
                         Android.Content.Intent browserIntent = new Android.Content.Intent(Android.Content.Intent.ActionView);
                         browserIntent.SetData(Android.Net.Uri.Parse(url2));
                         StartActivity(browserIntent);
