@@ -793,6 +793,7 @@ namespace MyDaltenia
 
                                 ChatTimer.Enabled = true;
                                 ChatTimer.Start();
+                                Started = true;
 
                             }
 
