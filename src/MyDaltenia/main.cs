@@ -517,21 +517,39 @@ namespace MyDaltenia
                                             {
                                             }
                                         });
-
-                                        RunOnUiThread(() =>
-                                         {
-                                             try
-                                             {
-                                                 PollBox.AddView(listitem);
-                                                 var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                                                 titem.SetMargins(5, 5, 5, 10);
-                                                 listitem.LayoutParameters = titem;
-                                             }
-                                             catch (Exception)
-                                             {
-                                             }
-                                         });
                                     }
+                                    else
+                                    {
+                                        RunOnUiThread(() =>
+                                        {
+                                            try
+                                            {
+                                                listitem.FindViewById(Resource.Id.StarAnswerDesc).Visibility = ViewStates.Visible;
+                                                ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
+                                                {
+                                                    Answer.Answer = ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).Text;
+                                                    Answer.Answerd = Answer.Answer != "";
+                                                };
+                                            }
+                                            catch (Exception)
+                                            {
+                                            }
+                                        });
+                                    }
+
+                                    RunOnUiThread(() =>
+                                     {
+                                         try
+                                         {
+                                             PollBox.AddView(listitem);
+                                             var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                                             titem.SetMargins(5, 5, 5, 10);
+                                             listitem.LayoutParameters = titem;
+                                         }
+                                         catch (Exception)
+                                         {
+                                         }
+                                     });
                                 }
                             }
                             HideProgressDialog();

@@ -716,7 +716,7 @@ public static class Rest
         return Ok("بازخورد شما با موفقیت ثبت شد. از همراهی شما سپاسگزاریم.");
     }
 
-    static IEnumerable<Poll> OpenPolls(User u) => Store.Data.Polls.Where(p => !u.PollAnswers.Any(a => a.PollId == p.Id));
+    static IEnumerable<Poll> OpenPolls(User u) => Store.Data.Polls.Where(p => (p.Users.Count == 0 || p.Users.Contains(u.Username)) && !u.PollAnswers.Any(a => a.PollId == p.Id));
 
     static IResult Polls(User u)
     {

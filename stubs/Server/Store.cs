@@ -129,6 +129,7 @@ public class Poll
 {
     public long Id;
     public string Name = "", Header = "", Description = "";
+    public List<long> Users = new();
     public List<PollQuestion> Questions = new();
 }
 

@@ -99,6 +99,17 @@ namespace MyDaltenia.Tests
         }
 
         [Fact]
+        public void PollWithAWrittenAnswerIsShownAndSent()
+        {
+            using var phone = Open("1003", "9012", "ارسال بازخورد", "نظرسنجی");
+            phone.WaitFor("چه سرویس تازه ای را پیشنهاد می کنید؟");
+            phone.Do("type StarAnswerDesc فیبر نوری");
+            phone.Do("tap BtnSendPoll");
+            phone.WaitFor("نظر شما با موفقیت ثبت شد.");
+            Assert.Contains("{\"Answer\":\"فیبر نوری\",\"Description\":\"\",\"PollId\":2", backend.Get("/debug/user/1003"));
+        }
+
+        [Fact]
         public void UsageReportByTabAndByChosenPersianDates()
         {
             using var phone = Open("1001", "1234", "گزارش ها", "گزارش مصرف");
