@@ -59,6 +59,23 @@ namespace MyDaltenia.Tests
         }
 
         [Fact]
+        public void InquiryChosenTwiceAsksOnce()
+        {
+            using var phone = new Phone(backend);
+            phone.WaitFor("btnLogin");
+            phone.Do("tap register");
+            phone.Do("tap btn_msg2");
+            phone.Do("tap btnInquiryCancel");
+            phone.Do("tap register");
+            phone.Do("tap btn_msg2");
+            phone.Do("type InquiryValue 02188004455");
+            phone.Do("tap btnInquiry");
+            phone.WaitFor("btnRegisterSubmit");
+            phone.Do("wait 1500");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(phone.Do("screen"), "#btnRegisterSubmit"));
+        }
+
+        [Fact]
         public void SignUpAfterAnInquiryEndsSignedInWithTheWelcomeMessage()
         {
             using var phone = new Phone(backend);

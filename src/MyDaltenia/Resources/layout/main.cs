@@ -59,6 +59,7 @@ namespace MyDaltenia
         private EventHandler LastBtnOld;
         private EventHandler LastBtnOld1;
         private EventHandler LastBtnOld2;
+        private EventHandler InquiryBtn;
 
 
 
@@ -309,7 +310,8 @@ namespace MyDaltenia
                 EditText InquiryValueLoc = (EditText)this.FindViewById(Resource.Id.InquiryValue);
 
 
-                inqbtn.Click += new EventHandler(delegate (object b, EventArgs c)
+                inqbtn.Click -= InquiryBtn;
+                inqbtn.Click += InquiryBtn = new EventHandler(delegate (object b, EventArgs c)
                 {
                     try
                     {
