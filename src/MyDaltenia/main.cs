@@ -347,14 +347,14 @@ namespace MyDaltenia
                                   {
                                       try
                                       {
+                                       PollLayout.Visibility = ViewStates.Visible;
+                                       PollLayout.FindViewById<LinearLayout>(Resource.Id.PollBoxContent).RemoveAllViews();
                                        FindViewById<FrameLayout>(Resource.Id.MapDisplay).AddView(PollLayout);
                                       }
                                       catch (Exception)
                                       {
                                       }
                                   });
-                            PollLayout.Visibility = ViewStates.Visible;
-                            PollLayout.FindViewById<LinearLayout>(Resource.Id.PollBoxContent).RemoveAllViews();
                             PollLayout.FindViewById(Resource.Id.BtnClosePoll).Click += (b, c) =>
                             {
                                 try
@@ -421,6 +421,7 @@ namespace MyDaltenia
                                               catch (Exception)
                                               {
                                                   HideProgressDialog();
+                                                  ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "نظرسنجی", "تایید", "", "", MsgButtons.OK);
                                               }
                                           }).Start();
                                       }
