@@ -109,7 +109,7 @@ namespace MyDaltenia
         private bool PingIP(string IPAddress, ref long AvgRep)
         {
             bool s1 = false;
-            Ping p = new Ping();
+            using Ping p = new Ping();
 
             PingReply prs = p.Send(IPAddress);
             PingReply prs1 = p.Send(IPAddress);
@@ -412,7 +412,7 @@ namespace MyDaltenia
                                          }
                                      }
                                  }
-                                 catch (Exception) { }
+                                 catch (Exception) { ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "استعلام", "تایید", "", "", MsgButtons.OK); }
                                  HideProgressDialog();
                              })).Start();
                         }
@@ -536,7 +536,7 @@ namespace MyDaltenia
                                     }
                                 }
                             }
-                            catch (Exception) { }
+                            catch (Exception) { ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "بازیابی کلمه عبور", "تایید", "", "", MsgButtons.OK); }
                             HideProgressDialog();
                         })).Start();
                     }
