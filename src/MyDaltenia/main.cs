@@ -347,14 +347,14 @@ namespace MyDaltenia
                                   {
                                       try
                                       {
+                                       PollLayout.Visibility = ViewStates.Visible;
+                                       PollLayout.FindViewById<LinearLayout>(Resource.Id.PollBoxContent).RemoveAllViews();
                                        FindViewById<FrameLayout>(Resource.Id.MapDisplay).AddView(PollLayout);
                                       }
                                       catch (Exception)
                                       {
                                       }
                                   });
-                            PollLayout.Visibility = ViewStates.Visible;
-                            PollLayout.FindViewById<LinearLayout>(Resource.Id.PollBoxContent).RemoveAllViews();
                             PollLayout.FindViewById(Resource.Id.BtnClosePoll).Click += (b, c) =>
                             {
                                 try
@@ -421,6 +421,7 @@ namespace MyDaltenia
                                               catch (Exception)
                                               {
                                                   HideProgressDialog();
+                                                  ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "نظرسنجی", "تایید", "", "", MsgButtons.OK);
                                               }
                                           }).Start();
                                       }
@@ -517,21 +518,39 @@ namespace MyDaltenia
                                             {
                                             }
                                         });
-
-                                        RunOnUiThread(() =>
-                                         {
-                                             try
-                                             {
-                                                 PollBox.AddView(listitem);
-                                                 var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                                                 titem.SetMargins(5, 5, 5, 10);
-                                                 listitem.LayoutParameters = titem;
-                                             }
-                                             catch (Exception)
-                                             {
-                                             }
-                                         });
                                     }
+                                    else
+                                    {
+                                        RunOnUiThread(() =>
+                                        {
+                                            try
+                                            {
+                                                listitem.FindViewById(Resource.Id.StarAnswerDesc).Visibility = ViewStates.Visible;
+                                                ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
+                                                {
+                                                    Answer.Answer = ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).Text;
+                                                    Answer.Answerd = Answer.Answer != "";
+                                                };
+                                            }
+                                            catch (Exception)
+                                            {
+                                            }
+                                        });
+                                    }
+
+                                    RunOnUiThread(() =>
+                                     {
+                                         try
+                                         {
+                                             PollBox.AddView(listitem);
+                                             var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                                             titem.SetMargins(5, 5, 5, 10);
+                                             listitem.LayoutParameters = titem;
+                                         }
+                                         catch (Exception)
+                                         {
+                                         }
+                                     });
                                 }
                             }
                             HideProgressDialog();

@@ -59,6 +59,7 @@ namespace MyDaltenia
         private EventHandler LastBtnOld;
         private EventHandler LastBtnOld1;
         private EventHandler LastBtnOld2;
+        private EventHandler InquiryBtn;
 
 
 
@@ -108,7 +109,7 @@ namespace MyDaltenia
         private bool PingIP(string IPAddress, ref long AvgRep)
         {
             bool s1 = false;
-            Ping p = new Ping();
+            using Ping p = new Ping();
 
             PingReply prs = p.Send(IPAddress);
             PingReply prs1 = p.Send(IPAddress);
@@ -309,7 +310,8 @@ namespace MyDaltenia
                 EditText InquiryValueLoc = (EditText)this.FindViewById(Resource.Id.InquiryValue);
 
 
-                inqbtn.Click += new EventHandler(delegate (object b, EventArgs c)
+                inqbtn.Click -= InquiryBtn;
+                inqbtn.Click += InquiryBtn = new EventHandler(delegate (object b, EventArgs c)
                 {
                     try
                     {
@@ -410,7 +412,7 @@ namespace MyDaltenia
                                          }
                                      }
                                  }
-                                 catch (Exception) { }
+                                 catch (Exception) { ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "استعلام", "تایید", "", "", MsgButtons.OK); }
                                  HideProgressDialog();
                              })).Start();
                         }
@@ -534,7 +536,7 @@ namespace MyDaltenia
                                     }
                                 }
                             }
-                            catch (Exception) { }
+                            catch (Exception) { ShowMessage("ارتباط با سرور برقرار نشد. لطفا مجدد تلاش نمایید.", "بازیابی کلمه عبور", "تایید", "", "", MsgButtons.OK); }
                             HideProgressDialog();
                         })).Start();
                     }
