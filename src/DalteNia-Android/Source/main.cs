@@ -306,11 +306,11 @@ namespace MyDaltenia
                 FindViewById<FrameLayout>(Resource.Id.RegRelInvisible).AddView(Reg, lp);
 
                 EditText Birth = (EditText)Reg.FindViewById(Resource.Id.DateOfBirth);
-                DatePickerDialog datePickerDialog = new DatePickerDialog();
                 Birth.Click += delegate
                 {
                     try
                     {
+                        DatePickerDialog datePickerDialog = new DatePickerDialog();
                         datePickerDialog.Show(FragmentManager, "FromPicker");
                         datePickerDialog.DateSet += (object sender, DatePickerDialog.DateSetEventArgs e) =>
                         {
@@ -320,13 +320,13 @@ namespace MyDaltenia
                     catch (Exception) { }
                 };
                 Android.Widget.CheckBox male = Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.male);
-                male.Selected = true;
+                male.Checked = true;
                 male.Click += (sender, e) =>
                 {
                     try
                     {
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.male).Selected = true;
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.feMale).Selected = false;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.male).Checked = true;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.feMale).Checked = false;
                     }
                     catch (Exception) { }
                 };
@@ -335,25 +335,25 @@ namespace MyDaltenia
                 {
                     try
                     {
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.feMale).Selected = true;
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.male).Selected = false;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.feMale).Checked = true;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.male).Checked = false;
                     }
                     catch (Exception) { }
                 };
                 if (tp == 0)
                 {
-                    Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Selected = true;
+                    Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Checked = true;
                 }
                 else
                 {
-                    Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Selected = true;
+                    Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Checked = true;
                 }
                 Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Click += (sender, e) =>
                 {
                     try
                     {
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Selected = true;
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Selected = false;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Checked = true;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Checked = false;
                     }
                     catch (Exception) { }
                 };
@@ -361,8 +361,8 @@ namespace MyDaltenia
                 {
                     try
                     {
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Selected = true;
-                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Selected = false;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askHobby).Checked = true;
+                        Reg.FindViewById<Android.Widget.CheckBox>(Resource.Id.askWork).Checked = false;
                     }
                     catch (Exception) { }
                 };
@@ -544,8 +544,8 @@ namespace MyDaltenia
                                 return;
                             }
 
-                            int TmpI;
-                            if ((!Int32.TryParse(work_Tel, out TmpI)) || (TmpI <= 0))
+                            Int64 TmpI;
+                            if ((!Int64.TryParse(work_Tel, out TmpI)) || (TmpI <= 0))
                             {
                                 ShowMessage("تلفن سازمان باید عدد مثبت باشد.", "خطا", "تایید", "", "", MsgButtons.OK);
                                 Reg.FindViewById<Android.Widget.Button>(Resource.Id.RegSend).Enabled = true;
