@@ -133,7 +133,7 @@ namespace MyDaltenia
                     catch (Exception)
                     {
                         HideProgressDialog();
-                        
+                        ShowMessage("در هنگام دریافت تراکنش ها خطایی رخ داده است. لطفا مجددا تلاش نمایید.", "دریافت تراکنش", "تایید", "", "", MsgButtons.OK);
                     }
                 }).Start();
                 SessionInfo.PrevPage = SessionInfo.NavPage;
@@ -1042,7 +1042,7 @@ namespace MyDaltenia
                                                         
 
                                                     };
-                                adapter.items.Add(item);
+                                RunOnUiThread(() => { adapter.items.Add(item); adapter.NotifyDataSetChanged(); });
                             }
                         }
 
