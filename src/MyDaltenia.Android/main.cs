@@ -343,7 +343,7 @@ namespace MyDaltenia
 				{
 					try
 					{
-						string url = "http://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + Money.ToString() + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
+						string url = "https://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + Money.ToString() + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
 
 						Intent browserIntent = new Intent(Intent.ActionView);
 

@@ -256,7 +256,7 @@ namespace MyDaltenia
                                         {
                                             try
                                             {
-                                                var URL = "http://panel.example/app.php?" +
+                                                var URL = "https://panel.example/app.php?" +
                                                     "ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash +
                                                     "&action=promotion&" +
                                                     "username=" + (SessionInfo.UserName) + "&" +

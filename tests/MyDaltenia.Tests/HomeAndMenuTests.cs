@@ -112,7 +112,7 @@ namespace MyDaltenia.Tests
                 phone.Do("tap buy_credit_go_to_bank");
                 phone.WaitFor("آیا برای افزایش 50,000 ریال به حساب کاربری خود اطمینان دارید؟");
                 phone.Do("tap \"بله\"");
-                Assert.Contains("action=just_pay&username=1001&value=50000&", phone.Do("intents"));
+                Assert.Matches(@"https://panel\.example/app\.php\?ndpassword=\w+&action=just_pay&username=1001&value=50000&", phone.Do("intents"));
                 phone.Do("tap menu_but");
                 phone.Do("tap txtMoney");
                 phone.WaitFor("[toast] اعتبار شما تنها در هنگام منفی بودن قابل افزایش است.");
@@ -124,7 +124,7 @@ namespace MyDaltenia.Tests
                 phone.Do("tap txtMoney");
                 phone.WaitFor("پرداخت مبلغ بدهکاری حساب به میزان 120,000 ریال");
                 phone.Do("tap \"پرداخت\"");
-                Assert.Contains("action=just_pay&username=1002&value=120000&", phone.Do("intents"));
+                Assert.Matches(@"https://panel\.example/app\.php\?ndpassword=\w+&action=just_pay&username=1002&value=120000&", phone.Do("intents"));
             }
         }
 
@@ -140,7 +140,7 @@ namespace MyDaltenia.Tests
             phone.Do("tap \"2 گیگابایت ترافیک اضافه\"");
             phone.WaitFor("آیا مایل به خرید 2 گیگابایت ترافیک اضافه به قیمت 40,000 ریال هستید؟");
             phone.Do("tap \"بله\"");
-            Assert.Contains("panel.portal.example/app.php?", phone.Do("intents"));
+            Assert.Contains("https://panel.portal.example/app.php?", phone.Do("intents"));
             Assert.Contains("action=promotion&username=1002&value=Q101&", phone.Do("intents"));
 
             Menu(phone, "خرید", "خرید بسته");
@@ -159,7 +159,7 @@ namespace MyDaltenia.Tests
             phone.Do("tap BuyItemBtn");
             phone.WaitFor("آیا مایل به خرید تمدید یک ماهه سرویس 16 مگابیت به قیمت 450,000 ریال هستید؟");
             phone.Do("tap \"بله\"");
-            Assert.Contains("panel.example/app.php?ndpassword=", phone.Do("intents"));
+            Assert.Contains("https://panel.example/app.php?ndpassword=", phone.Do("intents"));
             Assert.Contains("action=promotion&username=1002&value=P201&", phone.Do("intents"));
         }
 

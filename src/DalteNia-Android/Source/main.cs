@@ -1024,7 +1024,7 @@ namespace MyDaltenia
                                                         {
                                                             try
                                                             {
-                                                                string url = ("http://panel.portal.example/app.php?" + "ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&" + "action=promotion&username=" + SessionInfo.UserName + "&value=" + prom.PromID + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value");
+                                                                string url = ("https://panel.portal.example/app.php?" + "ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&" + "action=promotion&username=" + SessionInfo.UserName + "&value=" + prom.PromID + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value");
                                                                 var uri = Android.Net.Uri.Parse(url);
                                                                 var intent = new Intent(Android.Content.Intent.ActionView);
                                                                 intent.SetData(uri);

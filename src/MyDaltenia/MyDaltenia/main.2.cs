@@ -585,7 +585,7 @@ namespace MyDaltenia
                 Action ButClick = new Action(() => {
                     try
                     {
-                        string url2 = "http://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + Uri.EscapeDataString(PayPrice.Text) + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
+                        string url2 = "https://panel.example/app.php?ndpassword=" + SessionInfo.CurrentUser.ndpasswordHash + "&action=just_pay&username=" + SessionInfo.UserName + "&value=" + Uri.EscapeDataString(PayPrice.Text) + "&back_url=myhiweb%3A%2F%2Fpanel%3Faction%3Dpayment%26message%3Dmessage_value";
                         Android.Content.Intent browserIntent = new Android.Content.Intent(Android.Content.Intent.ActionView);
                         browserIntent.SetData(Android.Net.Uri.Parse(url2));
                         StartActivity(browserIntent);
