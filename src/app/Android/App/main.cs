@@ -34,7 +34,7 @@ namespace MyDaltenia
                 else if (type == 1)
                 {
                     ps.FindViewById<EditText>(Resource.Id.editText).Hint = "آدرس ایمیل";
-                    ps.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.TextVariationEmailAddress;
+                    ps.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace MyDaltenia
                             {
                                 if (txt.Trim().StartsWith("0"))
                                 {
-                                    txt = txt.Remove(0, 1);
+                                    txt = txt.Trim().Remove(0, 1);
 
                                 }
                                  txt = "+98" + txt.Trim();
@@ -455,8 +455,7 @@ namespace MyDaltenia
                                     }
                                     catch (System.Exception)
                                     {
-
-
+                                        this.ShowMessage("لطفا مجددا تلاش نمایید", "دریافت مشخصات کاربر", "تایید", "", "", MsgButtons.OK);
                                     }
 
 
@@ -809,7 +808,7 @@ namespace MyDaltenia
 				await geocoder.GetFromLocationAsync(SessionInfo.Lat, SessionInfo.Lng, 10);
 
 
-			return addressList.ElementAt<Android.Locations.Address>(0);
+			return addressList.FirstOrDefault<Android.Locations.Address>();
 
 		}
 
@@ -828,6 +827,7 @@ namespace MyDaltenia
 
 			try
 			{
+				StartLocationCalculator?.Dispose();
 				StartLocationCalculator = new System.Threading.Timer(new System.Threading.TimerCallback((state) => {
 					GetLocationUpdate();
 				}), this, 120000, 120000);
