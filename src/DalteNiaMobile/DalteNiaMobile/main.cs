@@ -55,6 +55,7 @@ namespace MyDaltenia
                         {
                             vg.FindViewById(Resource.Id.imgReceiptScr).Visibility = Android.Views.ViewStates.Gone;
                         }
+                        Uploaded = resp.Identity && resp.Above128 && resp.Receipt;
                     }
                     catch (System.Exception)
                     {
@@ -177,6 +178,7 @@ namespace MyDaltenia
             }
             catch (System.Exception)
             {
+                ShowMessage("خطا در آپلود مدارک. لطفا مجددا تلاش نمایید.", "آپلود مدارک", "تایید", "", "", MsgButtons.OK);
             }
         }
 
@@ -333,6 +335,7 @@ namespace MyDaltenia
                     catch (System.Exception)
                     {
                         RunOnUiThread(() => { try { vg.FindViewById(Resource.Id.btnRegisterSubmit).Enabled = true; } catch (System.Exception) { } });
+                        ShowMessage("در هنگام ثبت نام خطایی رخ داده است. لطفا ورودی های خود را بررسی نمایید و مجددا تلاش نمایید.", "ثبت نام", "تایید", "", "", MsgButtons.OK);
                     }
                 };
                 FrameLayout RegFrame = (FrameLayout)FindViewById(Resource.Id.framel);
