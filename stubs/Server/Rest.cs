@@ -45,8 +45,17 @@ public static class Rest
         lock (Store.Gate)
         {
             var u = Store.ByToken(Q(c, "T"));
-            return u == null ? LogedOut() : f(u);
+            return u == null || Ended(u, c) ? LogedOut() : f(u);
         }
+    }
+
+    // Whether the function refuses the request's token as a session that ended (see /debug/expire); once one
+    // has, GetInfo refuses it too.
+    static bool Ended(User u, HttpContext c)
+    {
+        if (!u.Ended.Contains(Guid.Parse(Q(c, "T"))) || !u.EndedFor.Contains(c.Request.Path.Value.Split('/')[^1])) return false;
+        u.EndedFor.Add("GetInfo");
+        return true;
     }
 
     public static void Map(WebApplication app, string root)
@@ -153,6 +162,19 @@ public static class Rest
                 if (int.TryParse(Q(c, "latest"), out var l)) Store.Data.LatestVersion = l;
                 if (int.TryParse(Q(c, "minimum"), out var m)) Store.Data.MinimumVersion = m;
                 return J(new { latestVersion = Store.Data.LatestVersion, minimumVersion = Store.Data.MinimumVersion });
+            }
+        });
+        // Ends the user's current sessions for the function ?on= alone: a session that the back end ends while the
+        // app is using it, met by one request only.
+        app.MapPost("/debug/expire/{username}", (HttpContext c, string username) =>
+        {
+            lock (Store.Gate)
+            {
+                var u = Store.ByName(username);
+                if (u == null) return Results.NotFound();
+                u.Ended = u.Tokens.ToList();
+                u.EndedFor = new List<string> { Q(c, "on") };
+                return J(new { ok = true });
             }
         });
         app.MapPost("/debug/reset", () => { Store.Reset(); return J(new { ok = true }); });
@@ -266,7 +288,7 @@ public static class Rest
         lock (Store.Gate)
         {
             var u = Store.ByToken(Q(c, "T"));
-            if (u == null) return NotLoggedIn(ExpiredMsg, relogin: true);
+            if (u == null || Ended(u, c)) return NotLoggedIn(ExpiredMsg, relogin: true);
             if (double.TryParse(Q(c, "Lat"), NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
                 && double.TryParse(Q(c, "Lng"), NumberStyles.Float, CultureInfo.InvariantCulture, out var lng))
                 SetLocation(u, lat, lng);

@@ -50,6 +50,8 @@ public class User
 
     [JsonIgnore] public double? LastLat, LastLng;
     [JsonIgnore] public List<Guid> Tokens = new();
+    [JsonIgnore] public List<Guid> Ended = new();
+    [JsonIgnore] public List<string> EndedFor = new();
     [JsonIgnore] public byte[] Photo;
     [JsonIgnore] public string PhotoId;
     [JsonIgnore] public Dictionary<int, byte[]> Documents = new();
