@@ -76,6 +76,7 @@ namespace MyDaltenia
 									if (DR.LogedOut)
 									{
 										Relogin(false);
+										wc.Function = "LoadPhoto?T=" + SessionInfo.Token;
 										DR = rClient.Execute<DefaultResponse>(wc);
 									}
 									if (DR.ok)
@@ -132,6 +133,7 @@ namespace MyDaltenia
 						if (sStatus.LogedOut)
 						{
 							Relogin(false);
+							wc2.Function = "GetServiceStatus?T=" + SessionInfo.Token;
 							sStatus = rClient.Execute<ServiceStatus>(wc2);
 						}
 						if (sStatus.ok)

@@ -189,6 +189,28 @@ namespace MyDaltenia.Tests
         }
 
         [Fact]
+        public void RefreshAfterTheSessionEndedSignsInAgainAndLoadsStatusAndPhoto()
+        {
+            using var phone = new Phone(backend);
+            var file = System.IO.Path.Combine(phone.Data, "me.png");
+            System.IO.Directory.CreateDirectory(phone.Data);
+            System.IO.File.WriteAllBytes(file, System.Convert.FromBase64String(
+                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            phone.LogIn();
+            phone.Do("tap profile");
+            phone.Do("grant");
+            phone.Do("pick " + file);
+            phone.Do("tap page_setting_loading");
+            phone.WaitFor("تصویر پروفایل شما با موفقیت ذخیره شد.");
+            backend.Post("/debug/expire/1001?on=LoadPhoto");
+            phone.Do("tap refresh");
+            phone.WaitFor("#txtPicture [picture]");
+            backend.Post("/debug/expire/1001?on=GetServiceStatus");
+            phone.Do("tap refresh");
+            Assert.DoesNotContain("دریافت وضعیت سرویس", phone.WaitFor("#txtExpireDate \"20 گیگابایت\""));
+        }
+
+        [Fact]
         public void CallSupportAsksForThePermissionAndWebLinksGoToTheBrowser()
         {
             using var phone = new Phone(backend);

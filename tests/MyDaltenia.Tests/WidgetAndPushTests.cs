@@ -36,6 +36,17 @@ namespace MyDaltenia.Tests
         }
 
         [Fact]
+        public void WidgetSignsInAgainWhenTheSessionEndsDuringARefresh()
+        {
+            using var phone = new Phone(backend);
+            phone.LogIn();
+            phone.WaitFor("#txtExpireDate \"20 گیگابایت\"");
+            backend.Post("/debug/expire/1001?on=GetServiceStatus");
+            phone.Do("widget-tap widgetLayout");
+            WaitFor(phone, "widget", "lblAccount \"نام کاربری: 1001\"");
+        }
+
+        [Fact]
         public void PolledNotificationsShowOnceAndOpenOrDismissThroughTheDeepLinks()
         {
             string data;

@@ -201,6 +201,7 @@ namespace MyDaltenia
                                     }
                                     else
                                     {
+                                        rc2.Function = "GetServiceStatus?T=" + t.Token;
                                         service = rClient.Execute<ServiceStatus>(rc2);
                                     }
                                 }
