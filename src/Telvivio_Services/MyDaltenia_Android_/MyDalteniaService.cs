@@ -49,6 +49,8 @@ namespace MyDaltenia
             try
             {
                 updateViews = Refresh(context);
+                if (push != null)
+                    push.Dispose();
                 push = new System.Threading.Timer(state =>
                 {
                     try
@@ -80,6 +82,7 @@ namespace MyDaltenia
                             var res = rClient.Execute<Notification>(rc);
                             if (res.New)
                             {
+                                lock (ReceivedMsg)
                                 if (!ReceivedMsg.Contains(res.Id))
                                 {
                                     ReceivedMsg.Add(res.Id);
@@ -133,8 +136,8 @@ namespace MyDaltenia
                 var notification = builder.Build();                             //获取一个Notification  	 
                 notification.Sound = Android.Media.RingtoneManager.GetDefaultUri(Android.Media.RingtoneType.Notification);          //添加声音提示 
                 notification.Flags = NotificationFlags.ShowLights | NotificationFlags.HighPriority;
-                notification.Flags = NotificationFlags.AutoCancel;               //点击的时候，消失 
-                notification.Flags = NotificationFlags.AutoCancel;		       //点击的时候，消失 
+                notification.Flags |= NotificationFlags.AutoCancel;               //点击的时候，消失 
+                notification.Flags |= NotificationFlags.AutoCancel;		       //点击的时候，消失 
 
                 try
                 {
@@ -325,9 +328,11 @@ namespace MyDaltenia
             }
             return updateViews;
         }
-        public bool Relogin(SessionInfo SessionInfo)
+        public bool Relogin(SessionInfo SessionInfo, int Retry = 0)
         {
             bool res = false;
+            if (Retry > 3)
+                return res;
             if (!SessionInfo.isOffline)
             {
                 try
@@ -394,7 +399,7 @@ namespace MyDaltenia
                     try
                     {
                         System.Threading.Thread.Sleep(2000);
-                        res = Relogin(SessionInfo);
+                        res = Relogin(SessionInfo, Retry + 1);
                     }
                     catch (Exception)
                     {
@@ -408,7 +413,7 @@ namespace MyDaltenia
                 try
                 {
                     System.Threading.Thread.Sleep(5000);
-                    res = Relogin(SessionInfo);
+                    res = Relogin(SessionInfo, Retry + 1);
                 }
                 catch (Exception)
                 {
