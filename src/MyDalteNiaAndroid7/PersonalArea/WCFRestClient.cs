@@ -188,7 +188,7 @@ namespace MyDaltenia
                 	Tools.SendDebug(ex.ToString(), 10000);
             }
 
-            return (T)Convert.ChangeType(null, typeof(T));
+            return default(T);
         }
 
         public void Execute(WCFRequest request)
@@ -377,13 +377,8 @@ namespace MyDaltenia
 
 					var fileBytes = client.NewCall(request).Execute().Body().Bytes();
 
-					bitmap =
-						BitmapFactory.DecodeStream(
-							client.NewCall(request)
-							.Execute()
-							.Body()
-							.ByteStream()
-						);
+					using (System.IO.Stream stream = client.NewCall(request).Execute().Body().ByteStream())
+						bitmap = BitmapFactory.DecodeStream(stream);
 				}
 			}catch(Exception ex){
 
@@ -420,13 +415,8 @@ namespace MyDaltenia
 
 					var fileBytes = client.NewCall(request).Execute().Body().Bytes();
 
-					bitmap =
-						BitmapFactory.DecodeStream(
-							client.NewCall(request)
-							.Execute()
-							.Body()
-							.ByteStream()
-						);
+					using (System.IO.Stream stream = client.NewCall(request).Execute().Body().ByteStream())
+						bitmap = BitmapFactory.DecodeStream(stream);
 				}
 			}catch(Exception ex){
 			}
@@ -451,13 +441,12 @@ namespace MyDaltenia
 
 					var fileBytes = client.NewCall(request).Execute().Body().Bytes();
 
-					System.IO.Stream stream = 
+					using (System.IO.Stream stream = 
 						client.NewCall(request)
 							.Execute()
 							.Body()
-							.ByteStream();
-					
-					iv.SetImageBitmap(BitmapFactory.DecodeStream(stream));
+							.ByteStream())
+						iv.SetImageBitmap(BitmapFactory.DecodeStream(stream));
 					
 				}
 				
