@@ -150,6 +150,8 @@ namespace MyDaltenia
 									asd.Text = sStatus.ServiceName;
 									if (sStatus.Remain > sStatus.Total)
 										sStatus.Total = sStatus.Remain;
+									if (sStatus.Total == 0)
+										sStatus.Total = 1;
 									long perc = (((sStatus.Total - sStatus.Remain) * 100 ) / sStatus.Total);
 									bool ZeroService = false;
 									bool OverService = false;
