@@ -103,6 +103,7 @@ namespace MyDaltenia
                                         if (Resp.LogedOut)
                                         {
                                             Relogin(false);
+                                            req.Function = "UploadPhoto?T=" + SessionInfo.Token;
                                             Resp = rClient.Execute<DefaultResponse>(req);
 
                                         }

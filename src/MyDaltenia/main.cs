@@ -39,6 +39,7 @@ namespace MyDaltenia
                         if (Result.LogedOut)
                         {
                             Relogin(false);
+                            req.Function = "GetVouchersWithCategory?T=" + SessionInfo.Token;
                             Result = rClient.Execute<VouchersCategoryResp>(req);
                         }
                         if (Result.ok)
@@ -75,6 +76,7 @@ namespace MyDaltenia
                                                         if (res.LogedOut)
                                                         {
                                                             Relogin(false);
+                                                            Req.Function = "EnableVouchers/" + voch.Code + "?T=" + SessionInfo.Token;
                                                             res = rClient.Execute<DefaultResponse>(Req);
                                                         }
                                                         ShowMessage(res.Message, "فعال سازی کد تخفیف", "تایید", "", "", MsgButtons.OK);
@@ -184,6 +186,7 @@ namespace MyDaltenia
                                    if (Result.LogedOut)
                                    {
                                        Relogin(false);
+                                       req.Function = "GetPromotionInfo/" + id + "?T=" + SessionInfo.Token;
                                        Result = rClient.Execute<PromotionInfoResponse>(req);
                                    }
                                    RunOnUiThread(() =>
@@ -228,6 +231,7 @@ namespace MyDaltenia
                         if (Result.LogedOut)
                         {
                             Relogin(false);
+                            req.Function = "GetPromotionsCategory?T=" + SessionInfo.Token;
                             Result = rClient.Execute<PromotionWithCategoryResponse>(req);
                         }
                         if (Result.ok)
@@ -337,6 +341,7 @@ namespace MyDaltenia
                         if (Result.LogedOut)
                         {
                             Relogin(false);
+                            req.Function = "GetPolls?T=" + SessionInfo.Token;
                             Result = rClient.Execute<PollResponse>(req);
                         }
                         if (Result.Result)

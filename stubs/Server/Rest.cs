@@ -53,7 +53,7 @@ public static class Rest
     // has, GetInfo refuses it too.
     static bool Ended(User u, HttpContext c)
     {
-        if (!u.Ended.Contains(Guid.Parse(Q(c, "T"))) || !u.EndedFor.Contains(c.Request.Path.Value.Split('/')[^1])) return false;
+        if (!u.Ended.Contains(Guid.Parse(Q(c, "T"))) || !c.Request.Path.Value.Split('/').Any(u.EndedFor.Contains)) return false;
         u.EndedFor.Add("GetInfo");
         return true;
     }

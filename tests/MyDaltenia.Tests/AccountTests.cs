@@ -25,15 +25,18 @@ namespace MyDaltenia.Tests
         {
             using var phone = new Phone(backend);
             phone.LogIn();
+            backend.Post("/debug/expire/1001?on=GetVouchersWithCategory");
             Open(phone, "فعالسازی کدهای تخفیف").WaitFor("ترافیک هدیه");
             phone.Do("tap \"ترافیک هدیه\"");
             phone.Do("tap \"5 گیگابایت ترافیک هدیه\"");
             phone.WaitFor("آیا مایل به فعال سازی کد تخفیف ترافیک هدیه هستید؟");
+            backend.Post("/debug/expire/1001?on=EnableVouchers");
             phone.Do("tap btn_msg2");
             phone.WaitFor("5120 مگابایت به ترافیک سرویس شما افزوده شد.");
             phone.Do("tap btn_msg1");
             phone.Do("type Vocher SECRET20");
             phone.Do("tap BtnActiveVouch");
+            backend.Post("/debug/expire/1001?on=ApplyVouchers");
             phone.Do("tap btn_msg2");
             phone.WaitFor("مبلغ 20,000 ریال به اعتبار شما افزوده شد.");
             var user = backend.Get("/debug/user/1001");
@@ -126,6 +129,7 @@ namespace MyDaltenia.Tests
         {
             using var phone = new Phone(backend);
             phone.LogIn();
+            backend.Post("/debug/expire/1001?on=GetUserDetails");
             Open(phone, "مشخصات کاربر", "اطلاعات کاربری").WaitFor("+989121234567");
             phone.Do("tap btnAddMobile");
             phone.Do("type editText 0912555");

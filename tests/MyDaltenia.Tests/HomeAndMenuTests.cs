@@ -143,10 +143,12 @@ namespace MyDaltenia.Tests
             Assert.Contains("https://panel.portal.example/app.php?", phone.Do("intents"));
             Assert.Contains("action=promotion&username=1002&value=Q101&", phone.Do("intents"));
 
+            backend.Post("/debug/expire/1002?on=GetPromotionsCategory");
             Menu(phone, "خرید", "خرید بسته");
             var page = phone.WaitFor("\"تمدید سرویس\"");
             Assert.DoesNotContain("بسته 10 گیگابایت یک ماهه", page);
             phone.Do("tap \"بسته های حجمی\"");
+            backend.Post("/debug/expire/1002?on=GetPromotionInfo");
             phone.Do("tap \"بسته 30 گیگابایت سه ماهه\"");
             phone.WaitFor("\"بسته 30 گیگابایت\\nمدت اعتبار: 90 روز\\nترافیک بین الملل و داخلی\"");
             phone.Do("tap \"بسته 30 گیگابایت سه ماهه\"");
@@ -200,6 +202,7 @@ namespace MyDaltenia.Tests
             phone.Do("tap profile");
             phone.Do("grant");
             phone.Do("pick " + file);
+            backend.Post("/debug/expire/1001?on=UploadPhoto");
             phone.Do("tap page_setting_loading");
             phone.WaitFor("تصویر پروفایل شما با موفقیت ذخیره شد.");
             backend.Post("/debug/expire/1001?on=LoadPhoto");

@@ -81,7 +81,9 @@ namespace MyDaltenia.Tests
         [Fact]
         public void PollIsRefusedIncompleteAndSentWithEveryAnswer()
         {
-            using var phone = Open("1002", "5678", "ارسال بازخورد", "نظرسنجی");
+            using var phone = Open("1002", "5678", "ارسال بازخورد");
+            backend.Post("/debug/expire/1002?on=GetPolls");
+            phone.Do("tap \"نظرسنجی\"");
             phone.WaitFor("رضایت شما از پشتیبانی تلفنی چقدر است؟");
             phone.Do("tap IMG_2");
             phone.Do("type StarAnswerDesc کند است");
@@ -114,6 +116,7 @@ namespace MyDaltenia.Tests
         {
             using var phone = Open("1001", "1234", "گزارش ها", "گزارش مصرف");
             phone.Do("tap \"هفته گذشته\"");
+            backend.Post("/debug/expire/1001?on=GetUsageByDay");
             phone.Do("tap UsageReportSend");
             var week = phone.WaitFor("TextView #download \"5390\"");
             Assert.Contains("TextView #upload \"700\"", week);
@@ -129,6 +132,7 @@ namespace MyDaltenia.Tests
             phone.Do("date " + Persian(DateTime.Today.AddDays(-9)).Replace('/', ' '));
             phone.Do("tap ToTime");
             phone.Do("date " + Persian(DateTime.Today).Replace('/', ' '));
+            backend.Post("/debug/expire/1001?on=GetUsageTick");
             phone.Do("tap UsageReportSend");
             var range = phone.WaitFor("TextView #download \"7390\"");
             Assert.Contains("TextView #upload \"950\"", range);
@@ -138,7 +142,9 @@ namespace MyDaltenia.Tests
         [Fact]
         public void TransactionReportSplitsIncreasesAndDecreases()
         {
-            using var phone = Open("1001", "1234", "گزارش ها", "گزارش تراکنش مالی");
+            using var phone = Open("1001", "1234", "گزارش ها");
+            backend.Post("/debug/expire/1001?on=GetTransaction");
+            phone.Do("tap \"گزارش تراکنش مالی\"");
             var increases = phone.WaitFor("TransactionItemText");
             Assert.Contains("TextView #TransactionItemText \"50,000 ریال\"\n    TextView #TransactionItemInfo \"اعتبار هدیه تولد\"\n" +
                 "    TextView #TransactionItemType \"پشتیبانی\"\n    TextView #TransactionItemTime \"" + Persian(DateTime.Now.AddDays(-2)) + "\"", increases.Replace("\r", ""));

@@ -37,6 +37,7 @@ namespace MyDaltenia
                         if (resp.LogedOut == true)
                         {
                             Relogin(false);
+                            req.Function = "GetTransaction?T=" + SessionInfo.Token;
                             resp = rClient.Execute<TransactionResponse>(req);
                         }
 
@@ -805,6 +806,7 @@ namespace MyDaltenia
                         if (usage.LogedOut)
                         {
                             Relogin(false);
+                            req.Function = "GetUsageByDay?d=" + Days + "&T=" + SessionInfo.Token;
                             usage = rClient.Execute<Usage>(req);
                         }
                         RunOnUiThread(() =>
@@ -881,6 +883,7 @@ namespace MyDaltenia
                         if (usage.LogedOut)
                         {
                             Relogin(false);
+                            req.Function = "GetUsageTick?fd=" + FromDate.Ticks + "&td=" + ToDate.Ticks + "&T=" + SessionInfo.Token;
                             usage = rClient.Execute<Usage>(req);
                         }
                         RunOnUiThread(() =>

@@ -554,6 +554,7 @@ namespace MyDaltenia
                                 if (response.LogedOut)
                                 {
                                     Relogin(false);
+                                    request.Function = "ApplyVouchers/" + VocherID.Text + "?T=" + SessionInfo.Token;
                                     response = rClient.Execute<DefaultResponse>(request);
                                 }
                                 ShowMessage(response.Message, "فعال سازی کد تخفیف", "تایید", "", "", MsgButtons.OK);

@@ -328,10 +328,10 @@ namespace MyDaltenia
             }
             return updateViews;
         }
-        public bool Relogin(SessionInfo SessionInfo, int Retry = 0)
+        public bool Relogin(SessionInfo SessionInfo, int Tries = 0)
         {
             bool res = false;
-            if (Retry > 3)
+            if (Tries > 3)
                 return res;
             if (!SessionInfo.isOffline)
             {
@@ -399,7 +399,7 @@ namespace MyDaltenia
                     try
                     {
                         System.Threading.Thread.Sleep(2000);
-                        res = Relogin(SessionInfo, Retry + 1);
+                        res = Relogin(SessionInfo, Tries + 1);
                     }
                     catch (Exception)
                     {
@@ -413,7 +413,7 @@ namespace MyDaltenia
                 try
                 {
                     System.Threading.Thread.Sleep(5000);
-                    res = Relogin(SessionInfo, Retry + 1);
+                    res = Relogin(SessionInfo, Tries + 1);
                 }
                 catch (Exception)
                 {

@@ -278,6 +278,7 @@ namespace MyDaltenia
                         {
 
                             Relogin(false);
+                            req1.Function = "GetUserDetails?T=" + SessionInfo.Token;
                             res1 = rClient.Execute<UserDetails>(req1);
                         }
 
