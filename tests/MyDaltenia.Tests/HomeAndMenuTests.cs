@@ -46,6 +46,7 @@ namespace MyDaltenia.Tests
             phone.Do("tap BtnActiveVouch");
             phone.Do("tap \"بله\"");
             phone.WaitFor("کد تخفیف با موفقیت فعال شد");
+            backend.Post("/debug/expire/1002?on=GetServiceStatus");
             phone.Do("tap refresh");
             Assert.Contains("#txtExpireDate \"5.29 گیگابایت\"\n", phone.WaitFor("5.29 گیگابایت").Replace("\r", ""));
         }
@@ -184,33 +185,12 @@ namespace MyDaltenia.Tests
             Assert.Contains("#profile [image]", phone.Do("screen"));
             phone.Do("tap profile");
             phone.Do("pick " + file);
-            phone.Do("tap page_setting_loading");
-            phone.WaitFor("تصویر پروفایل شما با موفقیت ذخیره شد.");
-            phone.Do("tap refresh");
-            phone.WaitFor("#txtPicture [picture]");
-        }
-
-        [Fact]
-        public void RefreshAfterTheSessionEndedSignsInAgainAndLoadsStatusAndPhoto()
-        {
-            using var phone = new Phone(backend);
-            var file = System.IO.Path.Combine(phone.Data, "me.png");
-            System.IO.Directory.CreateDirectory(phone.Data);
-            System.IO.File.WriteAllBytes(file, System.Convert.FromBase64String(
-                "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-            phone.LogIn();
-            phone.Do("tap profile");
-            phone.Do("grant");
-            phone.Do("pick " + file);
             backend.Post("/debug/expire/1001?on=UploadPhoto");
             phone.Do("tap page_setting_loading");
             phone.WaitFor("تصویر پروفایل شما با موفقیت ذخیره شد.");
             backend.Post("/debug/expire/1001?on=LoadPhoto");
             phone.Do("tap refresh");
             phone.WaitFor("#txtPicture [picture]");
-            backend.Post("/debug/expire/1001?on=GetServiceStatus");
-            phone.Do("tap refresh");
-            Assert.DoesNotContain("دریافت وضعیت سرویس", phone.WaitFor("#txtExpireDate \"20 گیگابایت\""));
         }
 
         [Fact]

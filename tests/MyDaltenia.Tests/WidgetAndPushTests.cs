@@ -20,6 +20,8 @@ namespace MyDaltenia.Tests
             using var phone = new Phone(backend);
             WaitFor(phone, "widget", "لطفا نرم افزار را باز نمایید و از طریق نرم افزار وارد شوید.");
             phone.LogIn();
+            phone.WaitFor("#txtExpireDate \"20 گیگابایت\"");
+            backend.Post("/debug/expire/1001?on=GetServiceStatus");
             phone.Do("widget-tap widgetLayout");
             var widget = WaitFor(phone, "widget", "lblExpireDate \"پایان سرویس: 18 روز دیگر\"");
             Assert.Contains("lblAccount \"نام کاربری: 1001\"", widget);
@@ -33,17 +35,6 @@ namespace MyDaltenia.Tests
             phone.Do("network off");
             phone.Do("widget-tap widgetLayout");
             WaitFor(phone, "widget", "lblMessage \"ارتباط دستگاه شما با اینترنت برقرار نیست.");
-        }
-
-        [Fact]
-        public void WidgetSignsInAgainWhenTheSessionEndsDuringARefresh()
-        {
-            using var phone = new Phone(backend);
-            phone.LogIn();
-            phone.WaitFor("#txtExpireDate \"20 گیگابایت\"");
-            backend.Post("/debug/expire/1001?on=GetServiceStatus");
-            phone.Do("widget-tap widgetLayout");
-            WaitFor(phone, "widget", "lblAccount \"نام کاربری: 1001\"");
         }
 
         [Fact]
