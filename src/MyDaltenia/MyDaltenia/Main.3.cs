@@ -957,13 +957,11 @@ namespace MyDaltenia
                         }
                         else
                         {
-                            HideProgressDialog();
                             ShowMessage(res.Message, "آپلود مدارک", "تایید", "", "", MsgButtons.OK);
                         }
                     }
                     catch (Exception ex)
                     {
-                        HideProgressDialog();
                         ShowMessage("لطفا مجددا تلاش نمایید.", "آپلود مدارک", "تایید", "", "", MsgButtons.OK);
                     }
                 })).Start();

@@ -229,7 +229,7 @@ namespace MyDaltenia
                         try
                         {
                             LoginInfoRest logininfo = new LoginInfoRest();
-                            var read = new System.Threading.ManualResetEvent(false);
+                            using var read = new System.Threading.ManualResetEvent(false);
                             this.RunOnUiThread(() => {
                                 try
                                 {

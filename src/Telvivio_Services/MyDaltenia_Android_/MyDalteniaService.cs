@@ -49,8 +49,7 @@ namespace MyDaltenia
             try
             {
                 updateViews = Refresh(context);
-                if (push != null)
-                    push.Dispose();
+                push?.Dispose();
                 push = new System.Threading.Timer(state =>
                 {
                     try
