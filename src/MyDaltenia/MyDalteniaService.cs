@@ -68,7 +68,7 @@ namespace MyDaltenia
         {
             try
             {
-                var f = Tools.GetToken(context);
+                var session = Tools.GetToken(context);
                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                 {
                     new System.Threading.Thread(() =>
@@ -76,7 +76,7 @@ namespace MyDaltenia
                         try
                         {
                             var rc = new WCFRestClient.WCFRequest();
-                            rc.Function = "PopnotificationV2?T=" + f.Token + "&D=" + Tools.GetDeviceID(this);
+                            rc.Function = "PopnotificationV2?T=" + session.Token + "&D=" + Tools.GetDeviceID(this);
                             rc.Method = WCFRestClient.Methods.GET;
                             var res = rClient.Execute<Notification>(rc);
                             if (res.New)
@@ -162,8 +162,8 @@ namespace MyDaltenia
                 updateViews.SetViewVisibility(Resource.Id.progress, ViewStates.Visible);
                 Intent active = new Intent(WIDGET_CLICK);
                 PendingIntent actionPendingIntent = PendingIntent.GetBroadcast(context, 0, active, PendingIntentFlags.UpdateCurrent);
-                Intent bill = new Intent(ProfileClick);
-                PendingIntent profilePendingIntent = PendingIntent.GetBroadcast(context, 0, bill, PendingIntentFlags.UpdateCurrent);
+                Intent profile = new Intent(ProfileClick);
+                PendingIntent profilePendingIntent = PendingIntent.GetBroadcast(context, 0, profile, PendingIntentFlags.UpdateCurrent);
                 updateViews.SetOnClickPendingIntent(Resource.Id.widgetLayout, actionPendingIntent);
                 updateViews.SetOnClickPendingIntent(Resource.Id.btnProfile, profilePendingIntent);
                 manager.UpdateAppWidget(thisWidget, updateViews);
@@ -258,18 +258,18 @@ namespace MyDaltenia
                                             updateViews.SetTextViewText(Resource.Id.lblAgentDownload, "ترافیک باقی مانده: " + service.Remain + " مگابایت");
                                         }
 
-                                        var remainDate = (service.FireCracker.Traffic - service.FireCracker.Used);
-                                        if (remainDate > 1024)
+                                        var remainTraffic = (service.FireCracker.Traffic - service.FireCracker.Used);
+                                        if (remainTraffic > 1024)
                                         {
-                                            double x = Convert.ToDouble(remainDate) / 1024;
+                                            double x = Convert.ToDouble(remainTraffic) / 1024;
                                             updateViews.SetTextViewText(Resource.Id.lblRemain, "فشفشه:\r\n" + Math.Round(x, 2).ToString().Replace("/", ".") + " گیگابایت");
                                         }
                                         else
                                         {
-                                            updateViews.SetTextViewText(Resource.Id.lblRemain, "فشفشه:\r\n" + remainDate + " مگابایت");
+                                            updateViews.SetTextViewText(Resource.Id.lblRemain, "فشفشه:\r\n" + remainTraffic + " مگابایت");
                                         }
 
-                                        var per = 100 - Convert.ToInt32((remainDate * 100) / service.FireCracker.Traffic);
+                                        var per = 100 - Convert.ToInt32((remainTraffic * 100) / service.FireCracker.Traffic);
 
                                         updateViews.SetTextViewTextSize(Resource.Id.lblProgress, 1, 12);
                                         updateViews.SetTextViewText(Resource.Id.lblProgress, service.FireCracker.RemainDate);

@@ -57,10 +57,10 @@ namespace MyDaltenia
 
 						client.Dns(Dns.System);
 						htClient = client.Build();
-						var cache_cont = CacheControl.ForceNetwork;
+						var cacheCont = CacheControl.ForceNetwork;
 
 						var request_get = new Request.Builder()
-						 .CacheControl(cache_cont)
+						 .CacheControl(cacheCont)
 						 .Url(baseUrl + request.Function)
 						 .Get()
 						 .Build();
@@ -221,10 +221,10 @@ namespace MyDaltenia
 						client.Dns(Dns.System);
 
 						htClient = client.Build();
-						var cache_cont = CacheControl.ForceNetwork;
+						var cacheCont = CacheControl.ForceNetwork;
 
 						var request_get = new Request.Builder()
-						 .CacheControl(cache_cont)
+						 .CacheControl(cacheCont)
 						 .Url(baseUrl + request.Function)
 						 .Get()
 						 .Build();

@@ -49,7 +49,7 @@ namespace MyDaltenia
                         }
 
                         iv = FindViewById<ImageView>(Resource.Id.profile);
-                       var iv1 = menu.FindViewById<ImageView>(Resource.Id.nav_image);
+                        var navImage = menu.FindViewById<ImageView>(Resource.Id.nav_image);
                         iv.Clickable = true;
                         iv.Click += ProfilePictureOnClick;
                         try
@@ -62,7 +62,7 @@ namespace MyDaltenia
                                 try
                                 {
                                     var iv2 = menu.FindViewById<ImageView>(Resource.Id.nav_image);
-                                    iv1.SetImageDrawable(LastProfilePicture);
+                                    navImage.SetImageDrawable(LastProfilePicture);
                                 }
                                 catch (System.Exception) { }
                           }
@@ -82,9 +82,9 @@ namespace MyDaltenia
                                     try
 
                                     {
-                                        var maxKb = 200;
-                                        var nw = maxKb;
-                                        var nh = (ToUpload.Height * maxKb) / ToUpload.Width;
+                                        var maxWidth = 200;
+                                        var nw = maxWidth;
+                                        var nh = (ToUpload.Height * maxWidth) / ToUpload.Width;
                                         ToUpload = Bitmap.CreateScaledBitmap(ToUpload, nw, nh, false);
 
                                         var Stream = new MemoryStream();
@@ -159,8 +159,8 @@ namespace MyDaltenia
                             }
                             catch (System.Exception f) { }
                         };
-                        ImageView SupportBtn1 = FindViewById<ImageView>(Resource.Id.callsupport);
-                        SupportBtn1.Click += (object b, EventArgs c) =>
+                        ImageView callSupportBtn = FindViewById<ImageView>(Resource.Id.callsupport);
+                        callSupportBtn.Click += (object b, EventArgs c) =>
                         {
                             try
                             {
@@ -168,7 +168,7 @@ namespace MyDaltenia
                             }
                             catch (System.Exception f) { }
                         };
-                        SupportBtn1.LongClick += (object b, View.LongClickEventArgs c) =>
+                        callSupportBtn.LongClick += (object b, View.LongClickEventArgs c) =>
                         {
                             try
                             {
@@ -176,8 +176,8 @@ namespace MyDaltenia
                             }
                             catch (System.Exception f) { }
                         };
-                        ImageView supBtn = FindViewById<ImageView>(Resource.Id.chatsupport);
-                        supBtn.Click += (object b, EventArgs c) =>
+                        ImageView chatSupportBtn = FindViewById<ImageView>(Resource.Id.chatsupport);
+                        chatSupportBtn.Click += (object b, EventArgs c) =>
                         {
                             try
                             {
@@ -185,7 +185,7 @@ namespace MyDaltenia
                             }
                             catch (System.Exception f) { }
                         };
-                        supBtn.LongClick += (object b, View.LongClickEventArgs c) =>
+                        chatSupportBtn.LongClick += (object b, View.LongClickEventArgs c) =>
                         {
                             try
                             {

@@ -151,8 +151,8 @@ namespace MyDaltenia
                 HideMenu();
                 var NetCheck1 = (LayoutInflater.Inflate(Resource.Layout.NetCheck, null) as TableLayout);
 
-                var anc1s = (base.FindViewById<FrameLayout>(Resource.Id.body));
-                anc1s.AddView(NetCheck1, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+                var body = base.FindViewById<FrameLayout>(Resource.Id.body);
+                body.AddView(NetCheck1, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
                 NetCheck1.FindViewById<Button>(Resource.Id.btn).Click += new EventHandler(delegate (object b, EventArgs c)
                 {
                     try
@@ -267,7 +267,7 @@ namespace MyDaltenia
                 {
                     try
                     {
-                        anc1s.RemoveView(NetCheck1);
+                        body.RemoveView(NetCheck1);
                         NetCheck1.Dispose();
                     }
                     catch (Exception) { }
@@ -377,9 +377,9 @@ namespace MyDaltenia
                                              r.Function = "Inquiry?T=INQUIRY_TOKEN_PLACEHOLDER&Val=" + Tools.ToEnglishDigit(InquiryValue.Text) + "&Val1=&type=1";
                                              r.Method = WCFRestClient.Methods.GET;
                                              DefaultResponse inquiry = rClient.Execute<DefaultResponse>(r);
-                                             LastBtn = new EventHandler((cc, di) => { return; });
-                                             LastBtn1 = new EventHandler((@do, eg) => { return; });
-                                             LastBtn2 = new EventHandler((el, en) => { return; });
+                                             LastBtn = new EventHandler((sender1, e1) => { return; });
+                                             LastBtn1 = new EventHandler((sender1, e1) => { return; });
+                                             LastBtn2 = new EventHandler((sender1, e1) => { return; });
 
                                              if (register && inquiry.ok)
                                              {
@@ -404,9 +404,9 @@ namespace MyDaltenia
                                              r.Function = "Inquiry?T=INQUIRY_TOKEN_PLACEHOLDER&Val=" + Tools.ToEnglishDigit(InquiryValueLoc.Text) + "&Val1=&type=2";
                                              r.Method = WCFRestClient.Methods.GET;
                                              DefaultResponse inquiry = rClient.Execute<DefaultResponse>(r);
-                                             LastBtn = new EventHandler((fa, gv) => { return; });
-                                             LastBtn1 = new EventHandler((id, @if) => { return; });
-                                             LastBtn2 = new EventHandler((@in, ip) => { return; });
+                                             LastBtn = new EventHandler((sender1, e1) => { return; });
+                                             LastBtn1 = new EventHandler((sender1, e1) => { return; });
+                                             LastBtn2 = new EventHandler((sender1, e1) => { return; });
 
                                              ShowMessage(inquiry.Message, "بازیابی کلمه عبور", "تایید", "", "", MsgButtons.OK);
                                          }
@@ -515,9 +515,9 @@ namespace MyDaltenia
                                         r.Function = "SendPass/" + Tools.ToEnglishDigit(RecoverValue.Text) + "?t=" + PassResetType.Tell.ToString();
                                         r.Method = WCFRestClient.Methods.GET;
                                         DefaultResponse recover = rClient.Execute<DefaultResponse>(r);
-                                        LastBtn = new EventHandler((bt, by) => { return; });
-                                        LastBtn1 = new EventHandler((cc, di) => { return; });
-                                        LastBtn2 = new EventHandler((@do, eg) => { return; });
+                                        LastBtn = new EventHandler((sender1, e1) => { return; });
+                                        LastBtn1 = new EventHandler((sender1, e1) => { return; });
+                                        LastBtn2 = new EventHandler((sender1, e1) => { return; });
                                         ShowMessage(recover.Message, "بازیابی کلمه عبور", "تایید", "", "", MsgButtons.OK);
                                     }
                                 }
@@ -529,9 +529,9 @@ namespace MyDaltenia
                                         r.Function = "SendPass/" + Tools.ToEnglishDigit(RecoverValue.Text) + "?t=" + PassResetType.User.ToString();
                                         r.Method = WCFRestClient.Methods.GET;
                                         DefaultResponse recover = rClient.Execute<DefaultResponse>(r);
-                                        LastBtn = new EventHandler((el, en) => { return; });
-                                        LastBtn1 = new EventHandler((eq, ev) => { return; });
-                                        LastBtn2 = new EventHandler((fa, gv) => { return; });
+                                        LastBtn = new EventHandler((sender1, e1) => { return; });
+                                        LastBtn1 = new EventHandler((sender1, e1) => { return; });
+                                        LastBtn2 = new EventHandler((sender1, e1) => { return; });
                                         ShowMessage(recover.Message, "بازیابی کلمه عبور", "تایید", "", "", MsgButtons.OK);
                                     }
                                 }

@@ -820,7 +820,7 @@ namespace MyDaltenia
             {
                 HideMenu();
                 ShowProgressDialog("در حال دریافت اطلاعات...");
-                TableLayout newBuyLayout = (TableLayout)LayoutInflater.Inflate(Resource.Layout.UploadPage, null);
+                TableLayout uploadLayout = (TableLayout)LayoutInflater.Inflate(Resource.Layout.UploadPage, null);
 
                 new Thread(new ThreadStart(() =>
                 {
@@ -840,15 +840,15 @@ namespace MyDaltenia
                             {
                                 try
                                 {
-                                    ((ViewGroup)FindViewById<FrameLayout>(Resource.Id.HomeLayout)).AddView(newBuyLayout, new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent));
-                                    InitUploadDocs(newBuyLayout);
+                                    ((ViewGroup)FindViewById<FrameLayout>(Resource.Id.HomeLayout)).AddView(uploadLayout, new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent));
+                                    InitUploadDocs(uploadLayout);
 
-                                    ImageView profile = newBuyLayout.FindViewById<ImageView>(Resource.Id.profile);
+                                    ImageView profile = uploadLayout.FindViewById<ImageView>(Resource.Id.profile);
                                     profile.SetImageResource(Resource.Drawable.profile);
                                     if (res.ProfileImage != null)
                                         profile.SetImageBitmap(Tools.getCroppedBitmap(Tools.FromBytes(res.ProfileImage)));
 
-                                    newBuyLayout.FindViewById<TextView>(Resource.Id.isallowed).Text = res.IsAllowed ? "برای ارتقا سرعت، حجم را متناسب با سطح مصرف خود بخرید!" : "از آنجایی که حساب شما بیش از 3 بار 3 روز پشت سر هم حجم مصرفی آن بیش از ظرفیت خالی آن بوده است، امکان خرید شما فعلا وجود ندارد.";
+                                    uploadLayout.FindViewById<TextView>(Resource.Id.isallowed).Text = res.IsAllowed ? "برای ارتقا سرعت، حجم را متناسب با سطح مصرف خود بخرید!" : "از آنجایی که حساب شما بیش از 3 بار 3 روز پشت سر هم حجم مصرفی آن بیش از ظرفیت خالی آن بوده است، امکان خرید شما فعلا وجود ندارد.";
                                     
 
                                     if (res.IDFront != null)

@@ -946,14 +946,14 @@ namespace MyDaltenia
 
         private void MenuClick(object sender, EventArgs e)
         {
-            var trendsDrawer = (DrawerLayout)(FindViewById(Resource.Id.top_drawer));
-            if (trendsDrawer != null)
+            var drawer = (DrawerLayout)(FindViewById(Resource.Id.top_drawer));
+            if (drawer != null)
             {
                 if (menu == null)
                 {
                     Menu();
                 }
-                trendsDrawer.OpenDrawer((int)Android.Views.GravityFlags.Right);
+                drawer.OpenDrawer((int)Android.Views.GravityFlags.Right);
             }
         }
         private void ActionBarDraw()

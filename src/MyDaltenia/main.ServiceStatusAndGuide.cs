@@ -24,11 +24,11 @@ namespace MyDaltenia
 			try
 			{
 				FindViewById(Resource.Id.progressBar).Visibility = ViewStates.Visible;
-				TextView csdrdd = (TextView)FindViewById(Resource.Id.txtExpireDate);
+				TextView lbl = (TextView)FindViewById(Resource.Id.txtExpireDate);
 				FindViewById(Resource.Id.layoutExpireDate).Visibility = ViewStates.Gone;
-				csdrdd.Text = "";
-				TextView asd = (TextView)this.FindViewById(Resource.Id.txtServicePackageNameResult);
-				asd.Text = "";
+				lbl.Text = "";
+				TextView serviceName = (TextView)this.FindViewById(Resource.Id.txtServicePackageNameResult);
+				serviceName.Text = "";
 			}
 			catch (Exception ee)
 			{
@@ -83,17 +83,17 @@ namespace MyDaltenia
 									{
 										using (var btmp = WCFRestClient.GetBitmap(DR.Message + "?" + SessionInfo.RenewID, this))
 										{
-											var dim = Tools.getCroppedBitmap(btmp);
+											var cropped = Tools.getCroppedBitmap(btmp);
 											RunOnUiThread(delegate ()
 											{
 												try
 												{
 													iv = FindViewById<ImageView>(Resource.Id.txtPicture);
-													iv.SetImageBitmap(dim);
+													iv.SetImageBitmap(cropped);
 													LastProfilePicture = iv.Drawable;
 													try
 													{
-														menu.FindViewById<ImageView>(Resource.Id.pic).SetImageBitmap(dim);
+														menu.FindViewById<ImageView>(Resource.Id.pic).SetImageBitmap(cropped);
 													}
 													catch (Exception ee)
 													{
@@ -146,8 +146,8 @@ namespace MyDaltenia
 									FindViewById(Resource.Id.layoutExpireDate).Visibility = ViewStates.Visible;
 									TextView lbl1 = (TextView)this.FindViewById(Resource.Id.txtExpireRemain);
 									FindViewById(Resource.Id.progressBar).Visibility = ViewStates.Gone;
-									TextView asd = (TextView)this.FindViewById(Resource.Id.txtServicePackageNameResult);
-									asd.Text = sStatus.ServiceName;
+									TextView serviceName = (TextView)this.FindViewById(Resource.Id.txtServicePackageNameResult);
+									serviceName.Text = sStatus.ServiceName;
 									if (sStatus.Remain > sStatus.Total)
 										sStatus.Total = sStatus.Remain;
 									if (sStatus.Total == 0)
@@ -213,22 +213,22 @@ namespace MyDaltenia
 												System.Globalization.CultureInfo enUS = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
 												if (sStatus.FireCracker.Traffic > 1024)
 												{
-													double aaaaa = Math.Round(Convert.ToDouble(sStatus.FireCracker.Traffic) / 1024D, 2);
-													string cc = aaaaa.ToString("0.00", enUS).Replace("/", ".");
-													if (aaaaa.ToString().Contains("."))
+													double gigabytes = Math.Round(Convert.ToDouble(sStatus.FireCracker.Traffic) / 1024D, 2);
+													string formatted = gigabytes.ToString("0.00", enUS).Replace("/", ".");
+													if (gigabytes.ToString().Contains("."))
 													{
-														string tt = "";
-														if (aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Length > 2)
+														string decimals = "";
+														if (gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Length > 2)
 														{
-															tt = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Substring(0, 2);
+															decimals = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Substring(0, 2);
 														}
 														else
 														{
-															tt = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1];
+															decimals = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1];
 														}
-														cc = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[0] + "." + tt;
+														formatted = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[0] + "." + decimals;
 													}
-													trafic = cc + " گیگابایت";
+													trafic = formatted + " گیگابایت";
 												}
 												else
 												{
@@ -237,22 +237,22 @@ namespace MyDaltenia
 												string remain = "";
 												if ((sStatus.FireCracker.Traffic - sStatus.FireCracker.Used) > 1024)
 												{
-													double aaaaa =  Math.Round(Convert.ToDouble(sStatus.FireCracker.Traffic - sStatus.FireCracker.Used) / 1024D, 2);
-													string cc = aaaaa.ToString("0.00", enUS).Replace("/", ".");
-													if (aaaaa.ToString("0.00", enUS).Replace("/", ".").Contains("."))
+													double gigabytes =  Math.Round(Convert.ToDouble(sStatus.FireCracker.Traffic - sStatus.FireCracker.Used) / 1024D, 2);
+													string formatted = gigabytes.ToString("0.00", enUS).Replace("/", ".");
+													if (gigabytes.ToString("0.00", enUS).Replace("/", ".").Contains("."))
 													{
-														string tt = "";
-														if (aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Length > 2)
+														string decimals = "";
+														if (gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Length > 2)
 														{
-															tt = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Substring(0, 2);
+															decimals = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1].Substring(0, 2);
 														}
 														else
 														{
-															tt = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[1];
+															decimals = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[1];
 														}
-														cc = aaaaa.ToString("0.00", enUS).Replace("/", ".").Split('.')[0] + "." + tt;
+														formatted = gigabytes.ToString("0.00", enUS).Replace("/", ".").Split('.')[0] + "." + decimals;
 													}
-													remain = cc + " گیگابایت";
+													remain = formatted + " گیگابایت";
 												}
 												else
 												{

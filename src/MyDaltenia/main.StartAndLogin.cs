@@ -52,8 +52,8 @@ namespace MyDaltenia
                         {
                             if (!MyDalteniaService.started)
                             {
-                                Intent increase = new Intent("ir.daltenia.soft.MyDaltenia.action.BOOT");
-                                this.SendBroadcast(increase);
+                                Intent boot = new Intent("ir.daltenia.soft.MyDaltenia.action.BOOT");
+                                this.SendBroadcast(boot);
                             }
                         }
                         catch { }
@@ -208,10 +208,10 @@ namespace MyDaltenia
         }
         private void Online()
         {
-            TableLayout ofline = (TableLayout)FindViewById(Resource.Id.msg_layout);
-            if (ofline != null)
+            TableLayout msgLayout = (TableLayout)FindViewById(Resource.Id.msg_layout);
+            if (msgLayout != null)
             {
-                ofline.Visibility = ViewStates.Gone;
+                msgLayout.Visibility = ViewStates.Gone;
 
             }
 
@@ -373,12 +373,12 @@ namespace MyDaltenia
         {
             try
             {
-                LinearLayout Msg1 = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy6, null);
-                Msg1.SetGravity(GravityFlags.Right);
-                Msg1.FindViewById<TextView>(Resource.Id.user_name).Text = SessionInfo.CurrentUser.FullName;
-                EditText txt1 = (EditText)Msg1.FindViewById<TextView>(Resource.Id.textt);
+                LinearLayout msgView = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy6, null);
+                msgView.SetGravity(GravityFlags.Right);
+                msgView.FindViewById<TextView>(Resource.Id.user_name).Text = SessionInfo.CurrentUser.FullName;
+                EditText txt1 = (EditText)msgView.FindViewById<TextView>(Resource.Id.textt);
                 txt1.Text = msg;
-                LinearLayout info = (LinearLayout)Msg1.FindViewById(Resource.Id.liveinfo);
+                LinearLayout info = (LinearLayout)msgView.FindViewById(Resource.Id.liveinfo);
                 info.Visibility = ViewStates.Visible;
                 txt1.SetTextColor(Color.Black);
 
@@ -392,7 +392,7 @@ namespace MyDaltenia
                 LinearLayout.LayoutParams txtDetails = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                 txtDetails.Gravity = GravityFlags.Right;
                 txtDetails.SetMargins(20, 20, 20, 20);
-                ChatLayout.AddView(Msg1, txtDetails);
+                ChatLayout.AddView(msgView, txtDetails);
                 if (SessionInfo.ChatClient != null)
                 {
 
@@ -401,7 +401,7 @@ namespace MyDaltenia
 
                         new System.Threading.Thread(new System.Threading.ThreadStart(() => {
                             SessionInfo.ChatClient.SendMessage(msg).Wait();
-                            Msg1.FindViewById(Resource.Id.liveinfo).Visibility = ViewStates.Visible;
+                            msgView.FindViewById(Resource.Id.liveinfo).Visibility = ViewStates.Visible;
                         })).Start();
                         Tools.Save(SessionInfo, this);
 
@@ -411,14 +411,14 @@ namespace MyDaltenia
                         this.RunOnUiThread(() => {
                             try
                             {
-                                LinearLayout d4 = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy1, null);
-                                TextView d1 = (TextView)d4.FindViewById(Resource.Id.msg);
-                                d1.Text = "شما همچنان در انتظار اتصال به اپراتور آزاد هستید.";
-                                Tools.ShowNotification(this, "گفتگوی آنلاین", d1.Text);
+                                LinearLayout notice = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy1, null);
+                                TextView noticeText = (TextView)notice.FindViewById(Resource.Id.msg);
+                                noticeText.Text = "شما همچنان در انتظار اتصال به اپراتور آزاد هستید.";
+                                Tools.ShowNotification(this, "گفتگوی آنلاین", noticeText.Text);
                                 LinearLayout.LayoutParams txtDetails1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                                 txtDetails1.SetMargins(20, 20, 20, 20);
                                 txtDetails1.Gravity = GravityFlags.CenterHorizontal;
-                                ChatLayout.AddView(d4, txtDetails1);
+                                ChatLayout.AddView(notice, txtDetails1);
                                 if (FindViewById(Resource.Id.onlinechat_progress_bar) != null)
                                 {
                                     FindViewById(Resource.Id.onlinechat_progress_bar1).Visibility = ViewStates.Visible;
@@ -441,17 +441,17 @@ namespace MyDaltenia
                     this.RunOnUiThread(() => {
                         try
                         {
-                            LinearLayout d3 = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy1, null);
-                            TextView d2 = (TextView)d3.FindViewById(Resource.Id.msg);
-                            d2.Text = "در حال حاضر تمامی اپراتور ها در حال گفتگو هستند. لطفا مجددا تلاش نمایید.";
-                            Tools.ShowNotification(this, "گفتگوی آنلاین", d2.Text);
+                            LinearLayout notice = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy1, null);
+                            TextView noticeText = (TextView)notice.FindViewById(Resource.Id.msg);
+                            noticeText.Text = "در حال حاضر تمامی اپراتور ها در حال گفتگو هستند. لطفا مجددا تلاش نمایید.";
+                            Tools.ShowNotification(this, "گفتگوی آنلاین", noticeText.Text);
                             ChatTimer.Stop();
                             ChatTimer.Enabled = false;
 
                             LinearLayout.LayoutParams txtDetails1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                             txtDetails1.SetMargins(20, 20, 20, 20);
                             txtDetails1.Gravity = GravityFlags.CenterHorizontal;
-                            ChatLayout.AddView(d3, txtDetails1);
+                            ChatLayout.AddView(notice, txtDetails1);
                             if (FindViewById(Resource.Id.onlinechat_progress_bar) != null)
                             {
                                 FindViewById(Resource.Id.onlinechat_progress_bar1).Visibility = ViewStates.Gone;

@@ -212,7 +212,7 @@ namespace MyDaltenia
                 uinfo.Mobiles= ((MultiItemsAdapter)this.FindViewById<GridView>(Resource.Id.gridMobile).Adapter).items;
 
 
-                var  thread3 = new System.Threading.Thread(() => {
+                var  thread = new System.Threading.Thread(() => {
                     try
                     {
                         WCFRestClient.WCFRequest req1 = new WCFRestClient.WCFRequest();
@@ -246,7 +246,7 @@ namespace MyDaltenia
                 });
 
 
-                thread3.Start();
+                thread.Start();
             }
             catch (System.Exception)
             {
@@ -265,7 +265,7 @@ namespace MyDaltenia
 
             try
             {
-                 var  thread3 = new System.Threading.Thread(() => {
+                 var  thread = new System.Threading.Thread(() => {
                     try
                     {
                         WCFRestClient.WCFRequest req1 = new WCFRestClient.WCFRequest();
@@ -487,7 +487,7 @@ namespace MyDaltenia
                 });
 
 
-                thread3.Start();
+                thread.Start();
             }
             catch (System.Exception)
             {
@@ -655,7 +655,7 @@ namespace MyDaltenia
                                             Started = false;
                                           
 
-                                            var thread3 = new System.Threading.Thread(async () =>
+                                            var thread = new System.Threading.Thread(async () =>
                                          {
                                              try
                                              {
@@ -687,7 +687,7 @@ namespace MyDaltenia
                                          });
 
 
-                                            thread3.Start();
+                                            thread.Start();
 
                                         }
                                         catch (System.Exception)

@@ -102,9 +102,9 @@ namespace MyDaltenia
                                           {
                                               Act();
                                           };
-                                    var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                                    titem.SetMargins(0, 0, 0, 0);
-                                    VochCatList.AddView(item, titem);
+                                    var itemParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                                    itemParams.SetMargins(0, 0, 0, 0);
+                                    VochCatList.AddView(item, itemParams);
                                 }
                                 RunOnUiThread(() =>
                                 {
@@ -283,9 +283,9 @@ namespace MyDaltenia
                                             " ریال هستید؟", "خرید بسته", "خیر", "بله", "", MsgButtons.YesNo);
                                     };
 
-                                    var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                                    titem.SetMargins(0, 0, 0, 0);
-                                    ProCatItems.AddView(item, titem);
+                                    var itemParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                                    itemParams.SetMargins(0, 0, 0, 0);
+                                    ProCatItems.AddView(item, itemParams);
                                 }
                                 RunOnUiThread(() =>
                                 {
@@ -548,9 +548,9 @@ namespace MyDaltenia
                                          try
                                          {
                                              PollBox.AddView(listitem);
-                                             var titem = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
-                                             titem.SetMargins(5, 5, 5, 10);
-                                             listitem.LayoutParameters = titem;
+                                             var itemParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+                                             itemParams.SetMargins(5, 5, 5, 10);
+                                             listitem.LayoutParameters = itemParams;
                                          }
                                          catch (Exception)
                                          {
