@@ -123,13 +123,11 @@ namespace MyDaltenia
                                               .SetSmallIcon(Resource.Drawable.Icon);
                 if (notifiication.Type == MessageType.Photo && notifiication.PhotoUrl != "")
                 {
-                    var uri2 = Android.Net.Uri.Parse(notifiication.PhotoUrl);
                     builder.SetStyle(new Android.App.Notification.BigPictureStyle().SetBigContentTitle(notifiication.Title).SetSummaryText(notifiication.Content).BigPicture(WCFRestClient.GetBitmap(notifiication.PhotoUrl))); //设置标题  	 
 
                 }
                 else if (notifiication.Type == MessageType.Normal)
                 {
-                    var uri2 = Android.Net.Uri.Parse(notifiication.PhotoUrl);
                     builder.SetStyle(new Android.App.Notification.BigTextStyle().BigText(notifiication.Content).SetBigContentTitle(notifiication.Title)); //设置标题  	 
                 }
                 var notification = builder.Build();                             //获取一个Notification  	 
@@ -158,7 +156,6 @@ namespace MyDaltenia
             var updateViews = new RemoteViews(context.PackageName, Resource.Layout.daltenia_widget);
             try
             {
-                AppWidgetManager gm = AppWidgetManager.GetInstance(context);
                 updateViews.SetViewVisibility(Resource.Id.progress, ViewStates.Visible);
                 Intent active = new Intent(WIDGET_CLICK);
                 PendingIntent actionPendingIntent = PendingIntent.GetBroadcast(context, 0, active, PendingIntentFlags.UpdateCurrent);

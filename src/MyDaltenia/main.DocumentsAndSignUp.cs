@@ -201,26 +201,26 @@ namespace MyDaltenia
                     try
                     {
                         RegisterationInfoRest info = new RegisterationInfoRest();
-                        info.EmailAddress = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterEmail)).Text;
-                        info.FirstName = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterFirstName)).Text;
-                        info.LastName = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterLastName)).Text;
-                        info.FatherName = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterFatherName)).Text;
-                        info.Identification = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterIdentification)).Text;
+                        info.EmailAddress = vg.FindViewById<EditText>(Resource.Id.edtRegisterEmail).Text;
+                        info.FirstName = vg.FindViewById<EditText>(Resource.Id.edtRegisterFirstName).Text;
+                        info.LastName = vg.FindViewById<EditText>(Resource.Id.edtRegisterLastName).Text;
+                        info.FatherName = vg.FindViewById<EditText>(Resource.Id.edtRegisterFatherName).Text;
+                        info.Identification = vg.FindViewById<EditText>(Resource.Id.edtRegisterIdentification).Text;
                         if (info.Identification != "")
                             info.Token = Tools.ByteArrayToString(Encryption.Encrypt(Tools.CalculateMD5Hash(info.Identification), info.Identification));
-                        info.BirthCertificateNumber = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthNumber)).Text;
-                        info.BirthPlace = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthPlace)).Text;
+                        info.BirthCertificateNumber = vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthNumber).Text;
+                        info.BirthPlace = vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthPlace).Text;
                         info.Gender = Sex.Male.ToString();
                         if (vg.FindViewById<Button>(Resource.Id.btnRegisterWoman).Selected)
                         {
                             info.Gender = Sex.Female.ToString();
                         }
-                        info.PostalCode = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterPostalCode)).Text;
-                        info.Tell = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterTell)).Text;
-                        info.Mobile = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterMobile)).Text;
-                        info.Account = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterAccount)).Text;
+                        info.PostalCode = vg.FindViewById<EditText>(Resource.Id.edtRegisterPostalCode).Text;
+                        info.Tell = vg.FindViewById<EditText>(Resource.Id.edtRegisterTell).Text;
+                        info.Mobile = vg.FindViewById<EditText>(Resource.Id.edtRegisterMobile).Text;
+                        info.Account = vg.FindViewById<EditText>(Resource.Id.edtRegisterAccount).Text;
                         var PersianCalendar = new System.Globalization.PersianCalendar();
-                        string[] BirthData = ((TextView)vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthDate)).Text.Split('/');
+                        string[] BirthData = vg.FindViewById<EditText>(Resource.Id.edtRegisterBirthDate).Text.Split('/');
                         if (BirthData.Length > 2)
                             info.BirthDate = PersianCalendar.ToDateTime(System.Convert.ToInt32(BirthData[0]), System.Convert.ToInt32(BirthData[1]), System.Convert.ToInt32(BirthData[2]), 0, 0, 0, 0);
                         info.Version = PackageManager.GetPackageInfo(this.PackageName, 0).VersionCode.ToString();

@@ -61,7 +61,6 @@ namespace MyDaltenia
                                 LastProfilePicture = iv.Drawable;
                                 try
                                 {
-                                    var iv2 = menu.FindViewById<ImageView>(Resource.Id.nav_image);
                                     navImage.SetImageDrawable(LastProfilePicture);
                                 }
                                 catch (System.Exception) { }

@@ -119,22 +119,22 @@ namespace MyDaltenia
             int Sc = 0;
             if (prs.Status == IPStatus.Success)
             {
-                AvgRep = AvgRep + (long)prs.RoundtripTime;
+                AvgRep = AvgRep + prs.RoundtripTime;
                 Sc++;
             }
             if (prs1.Status == IPStatus.Success)
             {
-                AvgRep = AvgRep + (long)prs1.RoundtripTime;
+                AvgRep = AvgRep + prs1.RoundtripTime;
                 Sc++;
             }
             if (prs2.Status == IPStatus.Success)
             {
-                AvgRep = AvgRep + (long)prs2.RoundtripTime;
+                AvgRep = AvgRep + prs2.RoundtripTime;
                 Sc++;
             }
             if (prs3.Status == IPStatus.Success)
             {
-                AvgRep = AvgRep + (long)prs3.RoundtripTime;
+                AvgRep = AvgRep + prs3.RoundtripTime;
                 Sc++;
             }
             if (Sc != 0)
@@ -307,7 +307,6 @@ namespace MyDaltenia
                 });
 
                 Button inqbtn = ((Button)this.FindViewById(Resource.Id.btnInquiry));
-                EditText InquiryValueLoc = (EditText)this.FindViewById(Resource.Id.InquiryValue);
 
 
                 inqbtn.Click -= InquiryBtn;
@@ -401,7 +400,7 @@ namespace MyDaltenia
                                          if (InquiryValue.Text != "")
                                          {
                                              WCFRestClient.WCFRequest r = new WCFRestClient.WCFRequest();
-                                             r.Function = "Inquiry?T=INQUIRY_TOKEN_PLACEHOLDER&Val=" + Tools.ToEnglishDigit(InquiryValueLoc.Text) + "&Val1=&type=2";
+                                             r.Function = "Inquiry?T=INQUIRY_TOKEN_PLACEHOLDER&Val=" + Tools.ToEnglishDigit(InquiryValue.Text) + "&Val1=&type=2";
                                              r.Method = WCFRestClient.Methods.GET;
                                              DefaultResponse inquiry = rClient.Execute<DefaultResponse>(r);
                                              LastBtn = new EventHandler((sender1, e1) => { return; });

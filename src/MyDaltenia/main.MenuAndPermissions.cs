@@ -19,7 +19,7 @@ namespace MyDaltenia
             {
                 HideMenu();
                 TableLayout ps = (TableLayout)LayoutInflater.Inflate(Resource.Layout.PortStatus, null);
-                ((ViewGroup)FindViewById<FrameLayout>(Resource.Id.HomeLayout)).AddView(ps, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+                FindViewById<FrameLayout>(Resource.Id.HomeLayout).AddView(ps, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
                 ps.FindViewById(Resource.Id.LoadAccStatus).Click += delegate (object b, EventArgs c)
                 {
                     ps.FindViewById(Resource.Id.LoadAccStatus).Enabled = false;
@@ -161,7 +161,7 @@ namespace MyDaltenia
                         }
                     };
 
-                    var linearLayout9 = (View)menu.FindViewById<LinearLayout>(Resource.Id.linearLayout9);
+                    var linearLayout9 = menu.FindViewById<LinearLayout>(Resource.Id.linearLayout9);
                     var layoutParams = (LinearLayout.LayoutParams)linearLayout9.LayoutParameters;
                     linearLayout9.LayoutParameters = layoutParams;
 
@@ -840,7 +840,7 @@ namespace MyDaltenia
                             {
                                 try
                                 {
-                                    ((ViewGroup)FindViewById<FrameLayout>(Resource.Id.HomeLayout)).AddView(uploadLayout, new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent));
+                                    FindViewById<FrameLayout>(Resource.Id.HomeLayout).AddView(uploadLayout, new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent));
                                     InitUploadDocs(uploadLayout);
 
                                     ImageView profile = uploadLayout.FindViewById<ImageView>(Resource.Id.profile);

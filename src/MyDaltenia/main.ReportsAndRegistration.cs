@@ -958,7 +958,7 @@ namespace MyDaltenia
         }
         private void ActionBarDraw()
         {
-            if ((FrameLayout)FindViewById(Resource.Id.actionbar) != null)
+            if (FindViewById(Resource.Id.actionbar) != null)
             {
                 ImageView arrow = (ImageView)FindViewById(Resource.Id.back_but);
                 if (arrow != null)
@@ -1031,7 +1031,7 @@ namespace MyDaltenia
                                                                 var uri = Android.Net.Uri.Parse(url);
                                                                 var intent = new Intent(Android.Content.Intent.ActionView);
                                                                 intent.SetData(uri);
-                                                                ((Android.Content.Context)this).StartActivity(intent);
+                                                                this.StartActivity(intent);
                                                             }
                                                             catch (Exception) { }
                                                         };

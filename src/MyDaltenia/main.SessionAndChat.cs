@@ -229,8 +229,7 @@ namespace MyDaltenia
                     {
                         if (msg.Status == lzStatus.STATUS_ACTIVE || msg.Status == lzStatus.STATUS_ALOCATED)
                         {
-                            var layoutResourceFoo = Resource.Layout.chat0;
-                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                             TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                             lblTemp.Text = "شما با موفقیت به اتاق چت متصل شدید. لطفا پیغام خود را ارسال نمایید. پاسخگوی شما:\r\n" + msg.Name;
 
@@ -296,9 +295,7 @@ namespace MyDaltenia
                             if (msg.Status != LiveZillaV7.LiveZillav7Client.lzStatus.STATUS_SYSTEM)
                             {
                                 msg.Msg = Tools.NoHtml(msg.Msg, true);
-                                var layoutResourceFoo = Resource.Layout.chat1;
-
-                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat1, null);
                                 root.SetGravity(GravityFlags.Left);
                                 TextView lblTempName = (TextView)root.FindViewById(Resource.Id.oname);
                                 lblTempName.Text = msg.Name;
@@ -307,7 +304,7 @@ namespace MyDaltenia
                                 lblTempMsg.Text = msg.Msg;
                                 strmsg = lblTempMsg.Text;
 
-                                ((LinearLayout)root.FindViewById(Resource.Id.img)).Visibility = ViewStates.Gone;
+                                root.FindViewById(Resource.Id.img).Visibility = ViewStates.Gone;
 
                                 lblTempMsg.SetTextColor(Android.Graphics.Color.Black);
 
@@ -358,8 +355,7 @@ namespace MyDaltenia
                             }
                             else
                             {
-                                var layoutResourceFoo = Resource.Layout.chat0;
-                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                                 TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                                 lblTemp.Text = msg.Msg;
 
@@ -395,8 +391,7 @@ namespace MyDaltenia
                             if (!SessionInfo.ChatClient.isWaiting)
                             {
                                 SessionInfo.ChatClient.isWaiting = true;
-                                var layoutResourceFoo = Resource.Layout.chat0;
-                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                                LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                                 TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                                 lblTemp.Text = msg.Msg;
 
@@ -432,8 +427,7 @@ namespace MyDaltenia
                         {
 
 
-                            var layoutResourceFoo = Resource.Layout.chat0;
-                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                             TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                             lblTemp.Text = "در حال حاضر تمامی اپراتور ها در حال گفتگو هستند. می توانید منتظر بمانید تا به اولین اپراتور آزاد متصل شوید.";
 
@@ -466,8 +460,7 @@ namespace MyDaltenia
 
                             ChatTimer.Stop();
                             ChatTimer.Enabled = false;
-                            var layoutResourceFoo = Resource.Layout.chat0;
-                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                             TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                             lblTemp.Text = "گفتگوی شما به پایان رسید.";
 
@@ -516,8 +509,7 @@ namespace MyDaltenia
                         }
                         else if (msg.Status == LiveZillaV7.LiveZillav7Client.lzStatus.STATUS_UNAVAILABLE)
                         {
-                            var layoutResourceFoo = Resource.Layout.chat0;
-                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                            LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
                             TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                             lblTemp.Text = "در حال حاضر تمامی اپراتور ها در حال گفتگو هستند. لطفا مجددا تلاش نمایید.";
 
@@ -639,8 +631,7 @@ namespace MyDaltenia
 
                     };
 
-                    var layoutResourceFoo = Resource.Layout.chat0;
-                    LinearLayout root = (LinearLayout)LayoutInflater.Inflate(layoutResourceFoo, null);
+                    LinearLayout root = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.chat0, null);
 
                     TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                     lblTemp.Text = "لطفا اندکی صبر نمایید تا به اولین اپراتور آزاد متصل شوید...";

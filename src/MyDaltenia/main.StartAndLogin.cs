@@ -376,7 +376,7 @@ namespace MyDaltenia
                 LinearLayout msgView = (LinearLayout)this.LayoutInflater.Inflate(Resource.Layout.yy6, null);
                 msgView.SetGravity(GravityFlags.Right);
                 msgView.FindViewById<TextView>(Resource.Id.user_name).Text = SessionInfo.CurrentUser.FullName;
-                EditText txt1 = (EditText)msgView.FindViewById<TextView>(Resource.Id.textt);
+                EditText txt1 = msgView.FindViewById<EditText>(Resource.Id.textt);
                 txt1.Text = msg;
                 LinearLayout info = (LinearLayout)msgView.FindViewById(Resource.Id.liveinfo);
                 info.Visibility = ViewStates.Visible;
@@ -468,7 +468,7 @@ namespace MyDaltenia
                     });
 
                 }
-                ((TextView)FindViewById<EditText>(Resource.Id.txtsendmsg)).Text = "";
+                FindViewById<EditText>(Resource.Id.txtsendmsg).Text = "";
             }
             catch { }
         }

@@ -46,7 +46,6 @@ namespace MyDaltenia
                         {
                             foreach (var vor in Result.Vouchers)
                             {
-                                var adpater = new VoucherAdapter(this);
                                 var VochCat = (LinearLayout)LayoutInflater.Inflate(Resource.Layout.CategoryBuyItem, null);
                                 var Parms = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                                 Parms.SetMargins(0, 0, 0, 10);
@@ -386,7 +385,7 @@ namespace MyDaltenia
                                                   var ans = new PollAnswer();
                                                   ans.PollId = pol.Pollid;
                                                   ans.Description = answer.Description;
-                                                  ans.isStar = answer.Stars == 0 ? false : true;
+                                                  ans.isStar = answer.Stars != 0;
                                                   ans.Stars = answer.Stars;
                                                   ans.QuestionUniqId = answer.QuestionId;
                                                   ans.Answer = answer.Answer;
@@ -459,9 +458,9 @@ namespace MyDaltenia
                                             try
                                             {
                                                 listitem.FindViewById(Resource.Id.PollStars).Visibility = ViewStates.Visible;
-                                                ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
+                                                listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
                                                 {
-                                                    Answer.Description = ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).Text;
+                                                    Answer.Description = listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc).Text;
                                                 };
                                                 listitem.FindViewById(Resource.Id.IMG_1).Click += (b, c) =>
                                                 {
@@ -531,9 +530,9 @@ namespace MyDaltenia
                                             try
                                             {
                                                 listitem.FindViewById(Resource.Id.StarAnswerDesc).Visibility = ViewStates.Visible;
-                                                ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
+                                                listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc).TextChanged += (object sender, Android.Text.TextChangedEventArgs e) =>
                                                 {
-                                                    Answer.Answer = ((TextView)listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc)).Text;
+                                                    Answer.Answer = listitem.FindViewById<EditText>(Resource.Id.StarAnswerDesc).Text;
                                                     Answer.Answerd = Answer.Answer != "";
                                                 };
                                             }
