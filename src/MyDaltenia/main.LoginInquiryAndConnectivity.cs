@@ -41,6 +41,7 @@ namespace MyDaltenia
         private const int RequestLocationId = 1;
         private const int RequestReadWriteId = 2;
         private const int RequestCallId = 3;
+        private const int RequestDocumentStorageId = 4;
         private ImageView iv;
         private Bitmap DocumentToUpload;
         private System.Threading.Timer StartLocationCalculator;

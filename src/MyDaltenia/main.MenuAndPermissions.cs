@@ -711,7 +711,7 @@ namespace MyDaltenia
         {
             switch (requestCode)
             {
-                case 0:
+                case RequestStorageId:
                     {
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
@@ -719,7 +719,7 @@ namespace MyDaltenia
                         }
                         break;
                     }
-                case 4:
+                case RequestDocumentStorageId:
                     {
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
@@ -727,7 +727,7 @@ namespace MyDaltenia
                         }
                         break;
                     }
-                case 3:
+                case RequestCallId:
                     {
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
@@ -735,7 +735,7 @@ namespace MyDaltenia
                         }
                         break;
                     }
-                case 1:
+                case RequestLocationId:
                     {
                         if(grantResults.Length > 0)
                         {
@@ -746,7 +746,7 @@ namespace MyDaltenia
                         }
                         break;
                     }
-                case 2:
+                case RequestReadWriteId:
                     {
                         if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
@@ -779,7 +779,7 @@ namespace MyDaltenia
                     }
                     else
                     {
-                        Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, 0);
+                        Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, RequestStorageId);
                     }
                 }
             }
@@ -809,7 +809,7 @@ namespace MyDaltenia
                 }
                 else
                 {
-                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, 4);
+                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, RequestDocumentStorageId);
                 }
             }
         }
@@ -884,7 +884,7 @@ namespace MyDaltenia
                                                 }
                                                 else
                                                 {
-                                                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, 0);
+                                                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage }, RequestStorageId);
                                                 }
                                             }
                                         }
@@ -988,7 +988,7 @@ namespace MyDaltenia
                 }
                 else
                 {
-                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, 2);
+                    Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage }, RequestReadWriteId);
                 }
             }
             return OK;
@@ -1080,7 +1080,7 @@ namespace MyDaltenia
                     else
                     {
                         if (!LocationDisabled)
-                            Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation }, 1);
+                            Android.Support.V4.App.ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.AccessCoarseLocation }, RequestLocationId);
                     }
                 }
             }

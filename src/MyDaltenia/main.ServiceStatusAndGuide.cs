@@ -481,7 +481,7 @@ namespace MyDaltenia
 					}
 					else
 					{
-						ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.CallPhone }, 3);
+						ActivityCompat.RequestPermissions(this, new String[] { Android.Manifest.Permission.CallPhone }, RequestCallId);
 					}
 				}
 
@@ -499,7 +499,7 @@ namespace MyDaltenia
 				showcaseView = SharpShowcaseView.ShowcaseView.InsertShowcaseView(target, this, "بروزرسانی وضعیت سرویس", "با لمس «آروین» در هر صفحه\u200Cای که هستید به صفحه اصلی بازخواهید گشت و همچنین اطلاعات سرویس شما به\u200Cروزرسانی می\u200Cگردد.", opt);
 				try
 				{
-					if (Convert.ToInt32(Build.VERSION.SdkInt) >= 21)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 					{
 						int x = getNavigationBarHeight(this);
 						showcaseView.SetPadding(0, 0, 0, x);
@@ -543,7 +543,7 @@ namespace MyDaltenia
 				showcaseView = SharpShowcaseView.ShowcaseView.InsertShowcaseView(target, this, "بروزرسانی وضعیت حساب", "با لمس این تصویر می توانید وضعیت و اطلاعات حساب خود را بروز نمایید", opt);
 				try
 				{
-					if (Convert.ToInt32(Build.VERSION.SdkInt) >= 21)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 					{
 						int x = getNavigationBarHeight(this);
 						showcaseView.SetPadding(0, 0, 0, x);
@@ -587,7 +587,7 @@ namespace MyDaltenia
 				showcaseView = SharpShowcaseView.ShowcaseView.InsertShowcaseView(target, this, "راهنما", "برای مشاهده مجدد راهنما , چند لحظه نسخه نرم افزار را لمس نمایید.", opt);
 				try
 				{
-					if (Convert.ToInt32(Build.VERSION.SdkInt) >= 21)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 					{
 						int x = getNavigationBarHeight(this);
 						showcaseView.SetPadding(0, 0, 0, x);
@@ -631,7 +631,7 @@ namespace MyDaltenia
 				showcaseView = SharpShowcaseView.ShowcaseView.InsertShowcaseView(target, this, "حساب کاربری", "در صورتی که حساب شما منفی باشد و بدهی داشته باشید , می توانید با لمس این کلید , بدهی خود را پرداخت نمایید.", opt);
 				try
 				{
-					if (Convert.ToInt32(Build.VERSION.SdkInt) >= 21)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 					{
 						int x = getNavigationBarHeight(this);
 						showcaseView.SetPadding(0, 0, 0, x);
@@ -683,7 +683,7 @@ namespace MyDaltenia
 					showcaseView = SharpShowcaseView.ShowcaseView.InsertShowcaseView(target, this, "تصویر پروفایل", "با لمس این قسمت، می\u200Cتوانید تصویر خود را آپلود نمایید.", opt);
 					try
 					{
-						if (Convert.ToInt32(Build.VERSION.SdkInt) >= 21)
+						if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 						{
 							int x = getNavigationBarHeight(this);
 							showcaseView.SetPadding(0, 0, 0, x);

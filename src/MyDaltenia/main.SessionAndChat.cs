@@ -251,7 +251,7 @@ namespace MyDaltenia
                                 
                             }
 
-                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                             param1.SetMargins(20, 20, 20, 20);
                             param1.Gravity = GravityFlags.CenterHorizontal;
                             ChatLayout.AddView(root, param1);
@@ -308,7 +308,7 @@ namespace MyDaltenia
 
                                 lblTempMsg.SetTextColor(Android.Graphics.Color.Black);
 
-                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                                 param1.SetMargins(20, 20, 20, 20);
                                 ChatLayout.AddView(root, param1);
 
@@ -374,7 +374,7 @@ namespace MyDaltenia
                                     ShowMessage(lblTemp.Text, "گفتگوی آنلاین", "بستن", "مشاهده", "", MsgButtons.YesNo);
                                 }
 
-                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                                 param1.Gravity = GravityFlags.CenterHorizontal;
                                 param1.SetMargins(20, 20, 20, 20);
                                 param1.Gravity = GravityFlags.CenterHorizontal;
@@ -410,7 +410,7 @@ namespace MyDaltenia
                                     ShowMessage(lblTemp.Text, "گفتگوی آنلاین", "بستن", "مشاهده", "", MsgButtons.YesNo);
                                 }
 
-                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                                LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                                 param1.Gravity = GravityFlags.CenterHorizontal;
                                 param1.SetMargins(20, 20, 20, 20);
                                 param1.Gravity = GravityFlags.CenterHorizontal;
@@ -445,7 +445,7 @@ namespace MyDaltenia
                                 ShowMessage(lblTemp.Text, "گفتگوی آنلاین", "بستن", "مشاهده", "", MsgButtons.YesNo);
                             }
 
-                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                             param1.Gravity = GravityFlags.CenterHorizontal;
                             param1.SetMargins(20, 20, 20, 20);
                             param1.Gravity = GravityFlags.CenterHorizontal;
@@ -478,7 +478,7 @@ namespace MyDaltenia
                                 ShowMessage(lblTemp.Text, "گفتگوی آنلاین", "بستن", "مشاهده", "", MsgButtons.YesNo);
                             }
 
-                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                             param1.Gravity = GravityFlags.CenterHorizontal;
                             param1.SetMargins(20, 20, 20, 20);
                             ChatLayout.AddView(root, param1);
@@ -527,7 +527,7 @@ namespace MyDaltenia
                                 ShowMessage(lblTemp.Text, "گفتگوی آنلاین", "بستن", "مشاهده", "", MsgButtons.YesNo);
                             }
 
-                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                            LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                             param1.Gravity = GravityFlags.CenterHorizontal;
                             param1.SetMargins(20, 20, 20, 20);
                             ChatLayout.AddView(root, param1);
@@ -636,7 +636,7 @@ namespace MyDaltenia
                     TextView lblTemp = (TextView)root.FindViewById(Resource.Id.textView1);
                     lblTemp.Text = "لطفا اندکی صبر نمایید تا به اولین اپراتور آزاد متصل شوید...";
 
-                    LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(-2, -2);
+                    LinearLayout.LayoutParams param1 = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
                     param1.Gravity = GravityFlags.CenterHorizontal;
                     param1.SetMargins(20, 20, 20, 20);
                     ChatLayout.AddView(root, param1);
@@ -656,7 +656,7 @@ namespace MyDaltenia
                     ((ViewGroup)ChatLayout.Parent).RemoveView(ChatLayout);
                 }
 
-                FindViewById<ScrollView>(Resource.Id.root).AddView(ChatLayout, new ViewGroup.LayoutParams(-1, -1));
+                FindViewById<ScrollView>(Resource.Id.root).AddView(ChatLayout, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 
                 if (FindViewById(Resource.Id.root) != null)
                 {
@@ -835,7 +835,7 @@ namespace MyDaltenia
         {
             try
             {
-                locMgr = (LocationManager)GetSystemService("location");
+                locMgr = (LocationManager)GetSystemService(Context.LocationService);
                 Criteria criteriaForLocationService = new Criteria { Accuracy = Accuracy.Fine };
                 IList<string> acceptableLocationProviders = locMgr.GetProviders(criteriaForLocationService, true);
 
