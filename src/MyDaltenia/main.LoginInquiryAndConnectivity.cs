@@ -150,24 +150,24 @@ namespace MyDaltenia
             try
             {
                 HideMenu();
-                var NetCheck1 = (LayoutInflater.Inflate(Resource.Layout.NetCheck, null) as TableLayout);
+                var netCheck = (LayoutInflater.Inflate(Resource.Layout.NetCheck, null) as TableLayout);
 
                 var body = base.FindViewById<FrameLayout>(Resource.Id.body);
-                body.AddView(NetCheck1, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
-                NetCheck1.FindViewById<Button>(Resource.Id.btn).Click += new EventHandler(delegate (object b, EventArgs c)
+                body.AddView(netCheck, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+                netCheck.FindViewById<Button>(Resource.Id.btn).Click += new EventHandler(delegate (object b, EventArgs c)
                 {
                     try
                     {
-                        NetCheck1.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.no);
-                        NetCheck1.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.no);
-                        NetCheck1.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.no);
-                        TextView tvisp = NetCheck1.FindViewById<TextView>(Resource.Id.tv1);
+                        netCheck.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.no);
+                        netCheck.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.no);
+                        netCheck.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.no);
+                        TextView tvisp = netCheck.FindViewById<TextView>(Resource.Id.tv1);
                         tvisp.Text = "در حال بررسی ...";
                         tvisp.Visibility = ViewStates.Visible;
-                        NetCheck1.FindViewById(Resource.Id.PB).Visibility = ViewStates.Visible;
-                        NetCheck1.FindViewById(Resource.Id.PB).BringToFront();
-                        TextView TV1 = NetCheck1.FindViewById<TextView>(Resource.Id.tv2);
-                        NetCheck1.FindViewById(Resource.Id.btn).Enabled = false;
+                        netCheck.FindViewById(Resource.Id.PB).Visibility = ViewStates.Visible;
+                        netCheck.FindViewById(Resource.Id.PB).BringToFront();
+                        TextView TV1 = netCheck.FindViewById<TextView>(Resource.Id.tv2);
+                        netCheck.FindViewById(Resource.Id.btn).Enabled = false;
                         new System.Threading.Thread(new ThreadStart(() =>
                          {
                              try
@@ -184,29 +184,29 @@ namespace MyDaltenia
                                          try
                                          {
                                              tvisp.Text = isp;
-                                             NetCheck1.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone;
-                                             NetCheck1.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.tik);
+                                             netCheck.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone;
+                                             netCheck.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.tik);
                                          }
-                                         catch (Exception) { try { tvisp.Text = "خطا در دریافت اطلاعات"; NetCheck1.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.nok); } catch (Exception) { } }
+                                         catch (Exception) { try { tvisp.Text = "خطا در دریافت اطلاعات"; netCheck.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone; netCheck.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.nok); } catch (Exception) { } }
                                      }));
                                  }
-                                 catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { tvisp.Text = "خطا در دریافت اطلاعات"; NetCheck1.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.nok); } catch (Exception) { } })); } catch (Exception) { } }
+                                 catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { tvisp.Text = "خطا در دریافت اطلاعات"; netCheck.FindViewById(Resource.Id.PB).Visibility = ViewStates.Gone; netCheck.FindViewById<ImageView>(Resource.Id.correct1).SetImageResource(Resource.Drawable.nok); } catch (Exception) { } })); } catch (Exception) { } }
 
 
                                  try
                                  {
-                                     this.RunOnUiThread(new Action(() => { try { TV1.Text = "پینگ " + Ping1; NetCheck1.FindViewById<TextView>(Resource.Id.tv2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P2).BringToFront(); } catch (Exception) { } }));
+                                     this.RunOnUiThread(new Action(() => { try { TV1.Text = "پینگ " + Ping1; netCheck.FindViewById<TextView>(Resource.Id.tv2).Visibility = ViewStates.Visible; netCheck.FindViewById(Resource.Id.P2).Visibility = ViewStates.Visible; netCheck.FindViewById(Resource.Id.P2).BringToFront(); } catch (Exception) { } }));
                                      long Avg1 = 0;
                                      if (PingIP(Ping1, ref Avg1))
                                      {
-                                         this.RunOnUiThread(new Action(() => { try { NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.tik); TV1.Text = "انجام شد. زمان: " + Avg1 + " میلی ثانیه"; } catch (Exception) { } }));
+                                         this.RunOnUiThread(new Action(() => { try { netCheck.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; netCheck.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.tik); TV1.Text = "انجام شد. زمان: " + Avg1 + " میلی ثانیه"; } catch (Exception) { } }));
                                      }
                                      else
                                      {
-                                         this.RunOnUiThread(new Action(() => { try { NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.nok); TV1.Text = "انجام نشد."; } catch (Exception) { } }));
+                                         this.RunOnUiThread(new Action(() => { try { netCheck.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; netCheck.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.nok); TV1.Text = "انجام نشد."; } catch (Exception) { } }));
                                      }
                                  }
-                                 catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { NetCheck1.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; NetCheck1.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.nok); TV1.Text = "عدم توانایی در برقراری ارتباط"; } catch (Exception) { } })); } catch (Exception) { } }
+                                 catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { netCheck.FindViewById(Resource.Id.P2).Visibility = ViewStates.Gone; netCheck.FindViewById<ImageView>(Resource.Id.correct2).SetImageResource(Resource.Drawable.nok); TV1.Text = "عدم توانایی در برقراری ارتباط"; } catch (Exception) { } })); } catch (Exception) { } }
 
                                  long Avg = 0;
 
@@ -214,9 +214,9 @@ namespace MyDaltenia
                                  {
                                      try
                                      {
-                                         TextView TV2 = NetCheck1.FindViewById<TextView>(Resource.Id.tv3);
-                                         TV2.Text = "پینگ " + Ping2; NetCheck1.FindViewById<TextView>(Resource.Id.tv3).Visibility = ViewStates.Visible;
-                                         NetCheck1.FindViewById(Resource.Id.P3).Visibility = ViewStates.Visible; NetCheck1.FindViewById(Resource.Id.P3).BringToFront();
+                                         TextView TV2 = netCheck.FindViewById<TextView>(Resource.Id.tv3);
+                                         TV2.Text = "پینگ " + Ping2; netCheck.FindViewById<TextView>(Resource.Id.tv3).Visibility = ViewStates.Visible;
+                                         netCheck.FindViewById(Resource.Id.P3).Visibility = ViewStates.Visible; netCheck.FindViewById(Resource.Id.P3).BringToFront();
                                      }
                                      catch (Exception) { }
                                  }));
@@ -227,9 +227,9 @@ namespace MyDaltenia
                                      {
                                          try
                                          {
-                                             NetCheck1.FindViewById(Resource.Id.P3).Visibility = ViewStates.Gone;
-                                             NetCheck1.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.tik);
-                                             NetCheck1.FindViewById<TextView>(Resource.Id.tv3).Text = "انجام شد. زمان: " + Avg + " میلی ثانیه";
+                                             netCheck.FindViewById(Resource.Id.P3).Visibility = ViewStates.Gone;
+                                             netCheck.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.tik);
+                                             netCheck.FindViewById<TextView>(Resource.Id.tv3).Text = "انجام شد. زمان: " + Avg + " میلی ثانیه";
                                          }
                                          catch (Exception) { }
                                      }));
@@ -240,9 +240,9 @@ namespace MyDaltenia
                                      {
                                          try
                                          {
-                                             NetCheck1.FindViewById(Resource.Id.P3).Visibility = ViewStates.Gone;
-                                             NetCheck1.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.nok);
-                                             NetCheck1.FindViewById<TextView>(Resource.Id.tv3).Text = "انجام نشد.";
+                                             netCheck.FindViewById(Resource.Id.P3).Visibility = ViewStates.Gone;
+                                             netCheck.FindViewById<ImageView>(Resource.Id.correct3).SetImageResource(Resource.Drawable.nok);
+                                             netCheck.FindViewById<TextView>(Resource.Id.tv3).Text = "انجام نشد.";
                                          }
                                          catch (Exception) { }
                                      }));
@@ -252,24 +252,24 @@ namespace MyDaltenia
                                    {
                                        try
                                        {
-                                           NetCheck1.FindViewById(Resource.Id.btn).Enabled = true;
+                                           netCheck.FindViewById(Resource.Id.btn).Enabled = true;
                                        }
                                        catch (Exception) { }
                                    }));
                              }
-                             catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { NetCheck1.FindViewById(Resource.Id.btn).Enabled = true; } catch (Exception) { } })); } catch (Exception) { } }
+                             catch (Exception) { try { this.RunOnUiThread(new Action(() => { try { netCheck.FindViewById(Resource.Id.btn).Enabled = true; } catch (Exception) { } })); } catch (Exception) { } }
                          })).Start();
                     }
-                    catch (Exception) { try { NetCheck1.FindViewById(Resource.Id.btn).Enabled = true; } catch { } }
+                    catch (Exception) { try { netCheck.FindViewById(Resource.Id.btn).Enabled = true; } catch { } }
                 });
 
 
-                NetCheck1.FindViewById(Resource.Id.cls).Click += new EventHandler((object b, EventArgs c) =>
+                netCheck.FindViewById(Resource.Id.cls).Click += new EventHandler((object b, EventArgs c) =>
                 {
                     try
                     {
-                        body.RemoveView(NetCheck1);
-                        NetCheck1.Dispose();
+                        body.RemoveView(netCheck);
+                        netCheck.Dispose();
                     }
                     catch (Exception) { }
                 });

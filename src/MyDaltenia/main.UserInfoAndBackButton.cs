@@ -23,34 +23,34 @@ namespace MyDaltenia
             try
             {
                 HideMenu();
-                TableLayout ps = (TableLayout)this.LayoutInflater.Inflate(Resource.Layout.AddMultiItem, null);
-                FindViewById<FrameLayout>(Resource.Id.FrameLay).AddView(ps, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+                TableLayout itemBox = (TableLayout)this.LayoutInflater.Inflate(Resource.Layout.AddMultiItem, null);
+                FindViewById<FrameLayout>(Resource.Id.FrameLay).AddView(itemBox, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 
                 if (type == 0)
                 {
-                    ps.FindViewById<EditText>(Resource.Id.editText).Hint = "شماره موبایل: مثال 9121234567";
-                    ps.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassPhone;
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).Hint = "شماره موبایل: مثال 9121234567";
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassPhone;
                 }
                 else if (type == 1)
                 {
-                    ps.FindViewById<EditText>(Resource.Id.editText).Hint = "آدرس ایمیل";
-                    ps.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).Hint = "آدرس ایمیل";
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
                 }
                 else
                 {
-                    ps.FindViewById<EditText>(Resource.Id.editText).Hint = "شماره تلفن: مثال 2188332233";
-                    ps.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassPhone;
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).Hint = "شماره تلفن: مثال 2188332233";
+                    itemBox.FindViewById<EditText>(Resource.Id.editText).InputType = Android.Text.InputTypes.ClassPhone;
                 }
 
 
-                ps.FindViewById(Resource.Id.btnClose).Click += delegate
+                itemBox.FindViewById(Resource.Id.btnClose).Click += delegate
                 {
                     try
                     {
-                        if (ps.Parent != null)
+                        if (itemBox.Parent != null)
                         {
-                            (FindViewById<FrameLayout>(Resource.Id.FrameLay)).RemoveView(ps);
-                            ps.Dispose();
+                            (FindViewById<FrameLayout>(Resource.Id.FrameLay)).RemoveView(itemBox);
+                            itemBox.Dispose();
                         }
                     }
                     catch (System.Exception)
@@ -58,14 +58,14 @@ namespace MyDaltenia
                     }
                 };
 
-                ps.FindViewById(Resource.Id.btnOk).Click += delegate
+                itemBox.FindViewById(Resource.Id.btnOk).Click += delegate
                 {
 
                     try
                     {
                         HideKb();
 
-                        string txt = ps.FindViewById<EditText>(Resource.Id.editText).Text; bool isOk = true;
+                        string txt = itemBox.FindViewById<EditText>(Resource.Id.editText).Text; bool isOk = true;
 
                         if (type == 0)
                         {
@@ -117,10 +117,10 @@ namespace MyDaltenia
 
                                 try
                                 {
-                                    if (ps.Parent != null)
+                                    if (itemBox.Parent != null)
                                     {
-                                        FindViewById<FrameLayout>(Resource.Id.FrameLay).RemoveView(ps);
-                                        ps.Dispose();
+                                        FindViewById<FrameLayout>(Resource.Id.FrameLay).RemoveView(itemBox);
+                                        itemBox.Dispose();
                                     }
                                 }
                                 catch (System.Exception)
@@ -142,10 +142,10 @@ namespace MyDaltenia
                     {
                         try
                         {
-                            if (ps.Parent != null)
+                            if (itemBox.Parent != null)
                             {
-                                FindViewById<FrameLayout>(Resource.Id.FrameLay).RemoveView(ps);
-                                ps.Dispose();
+                                FindViewById<FrameLayout>(Resource.Id.FrameLay).RemoveView(itemBox);
+                                itemBox.Dispose();
                             }
                         }
                         catch (System.Exception)
